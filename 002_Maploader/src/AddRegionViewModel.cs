@@ -1,0 +1,68 @@
+using MaploaderLibrary;
+using Maploader.Resources.Lang;
+
+namespace Maploader
+{
+    public class AddRegionViewModel
+    {
+        public static AddRegionViewModel Instance 
+        {
+            get
+            {
+                return instance;
+            }
+        }
+
+        private static AddRegionViewModel instance = new AddRegionViewModel();
+
+        public string DownloadInformation
+        {
+            get
+            {
+                return StringResources.wp7_maploader_downloading_maps;
+            }
+        }
+
+        public string DownloadRequirementsText
+        {
+            get
+            {
+                // The byte count from the region manager is turned into display text by
+                // Helper.FormattedSize.
+                ulong archiveSize = RegionManager.Instance.ArchiveSize;
+                string requirements = Helper.FormattedSize(archiveSize);
+                return requirements;
+            }
+        }
+
+        public string InstallationSuccessfullyCompleted
+        {
+            get
+            {
+                return "This page should be deleted. you shouldn't see this string";
+            }
+        }
+
+        public string InstallationFailed
+        {
+            get
+            {
+                string error = StringResources.wp7_maploader_connect_to_network;
+                // The manager's error text is inserted into the format string in place of {0}, if
+                // the string contains one.
+                string result = string.Format(error, RegionManager.Instance.ErrorText);
+                return result;
+            }
+        }
+
+        public string DownloadRegionName
+        {
+            get
+            {
+                // This reads the region that is currently being downloaded.
+                RegionItem downloadRegion = RegionManager.Instance.downloadRegion;
+                return downloadRegion.RegionName;
+            }
+        }
+    }
+}
