@@ -1,0 +1,331 @@
+// Stand-in for Silverlight's controls (System.Windows.Controls): the properties and events the
+// project's pages use. Nothing is drawn; the phone host lists them as text.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Media;
+
+namespace System.Windows.Controls
+{
+    public enum Orientation
+    {
+        Vertical,
+        Horizontal
+    }
+
+    /// <summary>
+    /// Children of a panel or items of a list; each added element gets its parent.
+    /// </summary>
+    public class ElementCollection<T> : Collection<T>
+    {
+        readonly FrameworkElement owner;
+
+        internal ElementCollection(FrameworkElement owner)
+        {
+            this.owner = owner;
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            owner.Adopt(item);
+            base.InsertItem(index, item);
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            owner.Adopt(item);
+            base.SetItem(index, item);
+        }
+    }
+
+    public class UIElementCollection : ElementCollection<UIElement>
+    {
+        internal UIElementCollection(FrameworkElement owner) : base(owner)
+        {
+        }
+    }
+
+    public class ItemCollection : ElementCollection<object>
+    {
+        internal ItemCollection(FrameworkElement owner) : base(owner)
+        {
+        }
+    }
+
+    public class Control : FrameworkElement
+    {
+        public Brush Foreground { get; set; }
+        public Brush Background { get; set; }
+        public Brush BorderBrush { get; set; }
+        public Thickness BorderThickness { get; set; }
+        public double FontSize { get; set; }
+        public FontFamily FontFamily { get; set; }
+        public FontWeight FontWeight { get; set; }
+        public bool IsEnabled { get; set; } = true;
+
+        public bool Focus()
+        {
+            return true;
+        }
+    }
+
+    [ContentProperty("Content")]
+    public class ContentControl : Control
+    {
+        object content;
+
+        public object Content
+        {
+            get { return content; }
+            set { content = Adopt(value); }
+        }
+
+        internal override IEnumerable<object> LogicalChildren
+        {
+            get { return content == null ? new object[0] : new[] { content }; }
+        }
+    }
+
+    public class Button : ContentControl
+    {
+        public event RoutedEventHandler Click;
+
+        /// <summary>
+        /// What a tap on the button does.
+        /// </summary>
+        public void OnClick()
+        {
+            if (Click != null)
+            {
+                Click(this, new RoutedEventArgs { OriginalSource = this });
+            }
+        }
+    }
+
+    [ContentProperty("Text")]
+    public class TextBlock : FrameworkElement
+    {
+        public string Text { get; set; }
+        public Brush Foreground { get; set; }
+        public double FontSize { get; set; }
+        public FontFamily FontFamily { get; set; }
+        public FontWeight FontWeight { get; set; }
+        public TextAlignment TextAlignment { get; set; }
+        public TextWrapping TextWrapping { get; set; }
+    }
+
+    public class TextChangedEventArgs : RoutedEventArgs
+    {
+    }
+
+    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
+
+    public class TextBox : Control
+    {
+        string text = string.Empty;
+
+        public int MaxLength { get; set; }
+        public TextWrapping TextWrapping { get; set; }
+
+        public event TextChangedEventHandler TextChanged;
+
+        /// <summary>
+        /// Typed text longer than MaxLength is cut, as the phone's box does.
+        /// </summary>
+        public string Text
+        {
+            get { return text; }
+            set
+            {
+                text = value ?? string.Empty;
+                if (TextChanged != null)
+                {
+                    TextChanged(this, new TextChangedEventArgs { OriginalSource = this });
+                }
+            }
+        }
+
+        /// <summary>
+        /// What typing into the box does: MaxLength caps the text.
+        /// </summary>
+        public void Type(string typed)
+        {
+            Text = MaxLength > 0 && typed.Length > MaxLength ? typed.Substring(0, MaxLength) : typed;
+        }
+    }
+
+    public class PasswordBox : Control
+    {
+        public string Password { get; set; } = string.Empty;
+        public int MaxLength { get; set; }
+    }
+
+    [ContentProperty("Children")]
+    public class Panel : FrameworkElement
+    {
+        public Panel()
+        {
+            Children = new UIElementCollection(this);
+        }
+
+        public UIElementCollection Children { get; private set; }
+        public Brush Background { get; set; }
+
+        internal override IEnumerable<object> LogicalChildren
+        {
+            get { return Children.Cast<object>(); }
+        }
+    }
+
+    public class StackPanel : Panel
+    {
+        public Orientation Orientation { get; set; }
+    }
+
+    public class Canvas : Panel
+    {
+    }
+
+    public struct GridLength
+    {
+        public double Value { get; set; }
+
+        public static GridLength Parse(string text)
+        {
+            double value;
+            return new GridLength { Value = double.TryParse(text.TrimEnd('*'), Globalization.NumberStyles.Float, Globalization.CultureInfo.InvariantCulture, out value) ? value : 1 };
+        }
+    }
+
+    public class RowDefinition
+    {
+        public GridLength Height { get; set; }
+    }
+
+    public class ColumnDefinition
+    {
+        public GridLength Width { get; set; }
+    }
+
+    public class Grid : Panel
+    {
+        public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
+        public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
+
+        public static void SetRow(UIElement element, int value)
+        {
+        }
+
+        public static void SetColumn(UIElement element, int value)
+        {
+        }
+    }
+
+    [ContentProperty("Child")]
+    public class Border : FrameworkElement
+    {
+        UIElement child;
+
+        public Brush BorderBrush { get; set; }
+        public Thickness BorderThickness { get; set; }
+        public Brush Background { get; set; }
+
+        public UIElement Child
+        {
+            get { return child; }
+            set { child = (UIElement)Adopt(value); }
+        }
+
+        internal override IEnumerable<object> LogicalChildren
+        {
+            get { return child == null ? new object[0] : new object[] { child }; }
+        }
+    }
+
+    public class ScrollViewer : ContentControl
+    {
+    }
+
+    public class UserControl : ContentControl
+    {
+    }
+
+    public class Page : UserControl
+    {
+    }
+
+    [ContentProperty("Items")]
+    public class ItemsControl : Control
+    {
+        public ItemsControl()
+        {
+            Items = new ItemCollection(this);
+        }
+
+        public ItemCollection Items { get; private set; }
+
+        internal override IEnumerable<object> LogicalChildren
+        {
+            get { return Items; }
+        }
+    }
+}
+
+namespace System.Windows.Controls.Primitives
+{
+    /// <summary>
+    /// A pop-up over the page; while open the phone host lists it with the page.
+    /// </summary>
+    [ContentProperty("Child")]
+    public class Popup : FrameworkElement
+    {
+        /// <summary>
+        /// The pop-ups open now, oldest first.
+        /// </summary>
+        public static readonly List<Popup> Open = new List<Popup>();
+
+        UIElement child;
+        bool isOpen;
+
+        public double VerticalOffset { get; set; }
+        public double HorizontalOffset { get; set; }
+
+        public UIElement Child
+        {
+            get { return child; }
+            set { child = (UIElement)Adopt(value); }
+        }
+
+        public bool IsOpen
+        {
+            get { return isOpen; }
+            set
+            {
+                isOpen = value;
+                lock (Open)
+                {
+                    Open.Remove(this);
+                    if (value)
+                    {
+                        Open.Add(this);
+                    }
+                }
+            }
+        }
+
+        internal override IEnumerable<object> LogicalChildren
+        {
+            get { return child == null ? new object[0] : new object[] { child }; }
+        }
+    }
+}
+
+namespace System.Windows.Controls
+{
+    public class Image : FrameworkElement
+    {
+        public ImageSource Source { get; set; }
+        public Stretch Stretch { get; set; }
+    }
+}

@@ -1,0 +1,162 @@
+// Stand-in for Silverlight's System.Windows.Media: colours, brushes and fonts as plain values.
+using System;
+using System.Globalization;
+using System.Reflection;
+
+namespace System.Windows.Media
+{
+    public struct Color
+    {
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+
+        public static Color FromArgb(byte a, byte r, byte g, byte b)
+        {
+            return new Color { A = a, R = r, G = g, B = b };
+        }
+
+        /// <summary>
+        /// XAML form: "#RRGGBB", "#AARRGGBB" or a name from Colors.
+        /// </summary>
+        public static Color Parse(string text)
+        {
+            if (text.StartsWith("#"))
+            {
+                uint v = uint.Parse(text.Substring(1), NumberStyles.HexNumber);
+                if (text.Length == 7)
+                {
+                    v |= 0xFF000000;
+                }
+                return FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            }
+            PropertyInfo named = typeof(Colors).GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (named == null)
+            {
+                throw new FormatException("Unknown colour " + text);
+            }
+            return (Color)named.GetValue(null);
+        }
+
+        public override string ToString()
+        {
+            return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B);
+        }
+    }
+
+    public static class Colors
+    {
+        public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
+        public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
+        public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
+        public static Color Green { get { return Color.FromArgb(255, 0, 128, 0); } }
+        public static Color Blue { get { return Color.FromArgb(255, 0, 0, 255); } }
+        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
+        public static Color DarkGray { get { return Color.FromArgb(255, 169, 169, 169); } }
+        public static Color LightGray { get { return Color.FromArgb(255, 211, 211, 211); } }
+        public static Color Yellow { get { return Color.FromArgb(255, 255, 255, 0); } }
+        public static Color Orange { get { return Color.FromArgb(255, 255, 165, 0); } }
+        public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
+    }
+
+    public class Brush
+    {
+        public double Opacity { get; set; } = 1;
+
+        public static Brush Parse(string text)
+        {
+            return new SolidColorBrush(Color.Parse(text));
+        }
+    }
+
+    public class SolidColorBrush : Brush
+    {
+        public SolidColorBrush()
+        {
+        }
+
+        public SolidColorBrush(Color color)
+        {
+            Color = color;
+        }
+
+        public Color Color { get; set; }
+
+        public override string ToString()
+        {
+            return Color.ToString();
+        }
+    }
+
+    public class FontFamily
+    {
+        public FontFamily(string familyName)
+        {
+            Source = familyName;
+        }
+
+        public string Source { get; private set; }
+    }
+
+    public struct FontWeight
+    {
+        internal string Name;
+
+        public static FontWeight Parse(string text)
+        {
+            return (FontWeight)typeof(FontWeights).GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase).GetValue(null);
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+
+    public static class FontWeights
+    {
+        public static FontWeight Normal { get { return new FontWeight { Name = "Normal" }; } }
+        public static FontWeight Bold { get { return new FontWeight { Name = "Bold" }; } }
+        public static FontWeight SemiBold { get { return new FontWeight { Name = "SemiBold" }; } }
+        public static FontWeight Light { get { return new FontWeight { Name = "Light" }; } }
+    }
+
+    public class ImageSource
+    {
+    }
+
+    public enum Stretch
+    {
+        None, Fill, Uniform, UniformToFill
+    }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public class BitmapSource : ImageSource
+    {
+    }
+
+    /// <summary>
+    /// An image named by its URI; nothing is decoded.
+    /// </summary>
+    public class BitmapImage : BitmapSource
+    {
+        public BitmapImage()
+        {
+        }
+
+        public BitmapImage(Uri uriSource)
+        {
+            UriSource = uriSource;
+        }
+
+        public Uri UriSource { get; set; }
+
+        public override string ToString()
+        {
+            return UriSource == null ? "" : UriSource.OriginalString;
+        }
+    }
+}

@@ -1,0 +1,207 @@
+// Stand-in for the phone APIs (Microsoft.Phone.*, the phone's isolated-storage settings, the
+// package's XML resolver and HttpUtility).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml;
+using PhoneStandIn;
+
+namespace Microsoft.Phone.Controls
+{
+    public class PhoneApplicationPage : System.Windows.Controls.Page
+    {
+    }
+}
+
+namespace Microsoft.Phone.Shell
+{
+    /// <summary>
+    /// The app's lifetime service; State survives deactivation but not termination.
+    /// </summary>
+    public class PhoneApplicationService
+    {
+        static PhoneApplicationService current = new PhoneApplicationService();
+
+        public PhoneApplicationService()
+        {
+            current = this;
+        }
+
+        public static PhoneApplicationService Current
+        {
+            get { return current; }
+        }
+
+        public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
+    }
+}
+
+namespace Microsoft.Phone.Info
+{
+    /// <summary>
+    /// The device's name, maker and unique id, from the stand-in device's settings.
+    /// </summary>
+    public static class DeviceExtendedProperties
+    {
+        public static bool TryGetValue(string propertyName, out object propertyValue)
+        {
+            string value = Device.Get(propertyName);
+            propertyValue = value;
+            if (value != null && propertyName == "DeviceUniqueId")
+            {
+                using (SHA1 sha = SHA1.Create())
+                {
+                    propertyValue = sha.ComputeHash(Encoding.UTF8.GetBytes(value));
+                }
+            }
+            return value != null;
+        }
+
+        public static object GetValue(string propertyName)
+        {
+            object value;
+            if (!TryGetValue(propertyName, out value))
+            {
+                throw new ArgumentOutOfRangeException(propertyName);
+            }
+            return value;
+        }
+    }
+}
+
+namespace System.IO.IsolatedStorage
+{
+    /// <summary>
+    /// The app's settings, kept in its isolated store; written by Save.
+    /// </summary>
+    public class IsolatedStorageSettings : Dictionary<string, object>
+    {
+        const string FileName = "__ApplicationSettings";
+        static IsolatedStorageSettings applicationSettings;
+
+        public static IsolatedStorageSettings ApplicationSettings
+        {
+            get
+            {
+                if (applicationSettings == null)
+                {
+                    applicationSettings = Load();
+                }
+                return applicationSettings;
+            }
+        }
+
+        public bool Contains(string key)
+        {
+            return ContainsKey(key);
+        }
+
+        public bool TryGetValue<T>(string key, out T value)
+        {
+            object stored;
+            bool found = base.TryGetValue(key, out stored) && stored is T;
+            value = found ? (T)stored : default(T);
+            return found;
+        }
+
+        /// <summary>
+        /// Writes every setting with its type, as the phone's DataContract store does.
+        /// </summary>
+        public void Save()
+        {
+            List<string> lines = new List<string>();
+            foreach (KeyValuePair<string, object> pair in this)
+            {
+                if (pair.Value == null)
+                {
+                    continue;
+                }
+                StringBuilder xml = new StringBuilder();
+                using (XmlWriter writer = XmlWriter.Create(xml))
+                {
+                    new DataContractSerializer(pair.Value.GetType()).WriteObject(writer, pair.Value);
+                }
+                lines.Add(Convert.ToBase64String(Encoding.UTF8.GetBytes(pair.Key)) + " " + pair.Value.GetType().AssemblyQualifiedName + " " + Convert.ToBase64String(Encoding.UTF8.GetBytes(xml.ToString())));
+            }
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (StreamWriter writer = new StreamWriter(store.OpenFile(FileName, FileMode.Create)))
+            {
+                lines.ForEach(writer.WriteLine);
+            }
+        }
+
+        static IsolatedStorageSettings Load()
+        {
+            IsolatedStorageSettings settings = new IsolatedStorageSettings();
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (!store.FileExists(FileName))
+                {
+                    return settings;
+                }
+                using (StreamReader reader = new StreamReader(store.OpenFile(FileName, FileMode.Open)))
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        string[] parts = line.Split(' ');
+                        Type type = Type.GetType(parts[1]);
+                        if (type == null)
+                        {
+                            continue;
+                        }
+                        using (XmlReader xml = XmlReader.Create(new MemoryStream(Convert.FromBase64String(parts[2]))))
+                        {
+                            settings[Encoding.UTF8.GetString(Convert.FromBase64String(parts[0]))] = new DataContractSerializer(type).ReadObject(xml);
+                        }
+                    }
+                }
+            }
+            return settings;
+        }
+    }
+}
+
+namespace System.Net
+{
+    public static class HttpUtility
+    {
+        public static string UrlEncode(string url)
+        {
+            return WebUtility.UrlEncode(url);
+        }
+
+        public static string UrlDecode(string url)
+        {
+            return WebUtility.UrlDecode(url);
+        }
+    }
+}
+
+namespace System.Xml
+{
+    /// <summary>
+    /// Resolves relative paths to files of the app's package.
+    /// </summary>
+    public class XmlXapResolver : XmlResolver
+    {
+        public override Uri ResolveUri(Uri baseUri, string relativeUri)
+        {
+            return new Uri(relativeUri, UriKind.RelativeOrAbsolute);
+        }
+
+        public override object GetEntity(Uri absoluteUri, string role, Type ofObjectToReturn)
+        {
+            System.Windows.Resources.StreamResourceInfo info = System.Windows.Application.GetResourceStream(absoluteUri);
+            if (info == null)
+            {
+                throw new FileNotFoundException("Not in the app package: " + absoluteUri.OriginalString);
+            }
+            return info.Stream;
+        }
+    }
+}
