@@ -67,7 +67,7 @@ namespace InAppAnalytics
 		/// </summary>
 		private static bool sAbortInProgress = false;
 		private static object sApiLock = new object();
-		private static Uri sCDBUri = new Uri("https://config-service.example/");
+		private static Uri sCDBUri = new Uri(Environment.GetEnvironmentVariable("ANALYTICS_CONFIG_URI") ?? "https://config-service.example/");
 		private static object sCDBRequestLock = new object();
 		private static bool sCDBRequestInProgress = false;
 		private static int sMaximumBundleSize = 100;
@@ -578,6 +578,9 @@ namespace InAppAnalytics
 					// removed.
 					AbortRequests();
 					ClearWorkQueue();
+					// As in Stop: the cleared queue no longer holds the sender, so a later
+					// instance could never queue a new send.
+					sDataSender = null;
 					using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
 					{
 						if (storage.DirectoryExists(sAnalyticsDataDirectory))
@@ -586,6 +589,8 @@ namespace InAppAnalytics
 							RemoveFilesFromIsolatedStorage(eventDataFilesList);
 						}
 					}
+					// Removed while AppKey still names this session's marker.
+					RemoveUnclosedSessionId();
 					// Reinitialize the instance - everything is closed and removed,
 					// it would be confusing, if singleton object fields would contain old data
 					mAnalyticsData = new AnalyticsData();
@@ -593,7 +598,6 @@ namespace InAppAnalytics
 					// forgets the backend Uri.
 					sPersistentAnalyticsData = new PersistentAnalyticsData();
 					SavePersistentDataToAppSettings();
-					RemoveUnclosedSessionId();
 				}
 				catch (Exception e)
 				{
@@ -955,10 +959,10 @@ namespace InAppAnalytics
 			TimeSpan t = DateTime.Now - new DateTime(1970, 1, 1);
 			long epochTime = (long)t.TotalMilliseconds;
 			timestamp = epochTime.ToString();
-			// Hours and minutes are joined as text, for example +2:00 gives "200" and -5:30 gives
-			// "-5-30". The value is written unquoted.
-			timeZone = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Hours + 
-			    TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Minutes.ToString("00");
+			// Hours and minutes as one number, for example +2:00 gives 200 and -5:30 gives -530.
+			// The value is written unquoted.
+			timeZone = (TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Hours * 100 + 
+			    TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Minutes).ToString();
 			// The values are not escaped for JSON. A quote inside a name would break the event.
 			sendData = "{" + 
 				String.Format(" \"ts\":{0}, \"tz\":{1}, \"s\":\"{2}\", \"et\":{3}, \"ev\":\"{4}\", \"si\":\"{5}\"",
@@ -1368,18 +1372,18 @@ namespace InAppAnalytics
 			byte[] jsonStart = UTF8Encoding.UTF8.GetBytes("e=" + System.Net.HttpUtility.UrlEncode(
 				"{\"e\": { " + mAnalyticsData.Header + "," + mAnalyticsData.Common + ",\"b\": ["));
 			byte[] jsonEnd = UTF8Encoding.UTF8.GetBytes(System.Net.HttpUtility.UrlEncode("]}}"));
-			string customParameters = "]},\"tt\": {";
-			foreach (KeyValuePair<string, string> pair in mAnalyticsData.CustomAppParameters)
+			// With custom app parameters, the envelope ends with the app's "tt" block instead.
+			if (mAnalyticsData.CustomAppParameters.Count > 0)
 			{
-				customParameters += string.Format("\"{0}\":\"{1}\",", pair.Key, pair.Value);
+				string customParameters = "]},\"tt\": {";
+				foreach (KeyValuePair<string, string> pair in mAnalyticsData.CustomAppParameters)
+				{
+					customParameters += string.Format("\"{0}\":\"{1}\",", pair.Key, pair.Value);
+				}
+				customParameters = customParameters.Remove(customParameters.LastIndexOf(','));
+				customParameters += "}}";
+				jsonEnd = UTF8Encoding.UTF8.GetBytes(System.Net.HttpUtility.UrlEncode(customParameters));
 			}
-			// Fails if CustomAppParameters is empty, since then no comma is found. The exception
-			// is caught by the caller and this send is dropped.
-			customParameters = customParameters.Remove(customParameters.LastIndexOf(','));
-			customParameters += "}}";
-			// Replaces the simple closing built above, so the envelope always ends with the app's
-			// custom "tt" block.
-			jsonEnd = UTF8Encoding.UTF8.GetBytes(System.Net.HttpUtility.UrlEncode(customParameters));
 			
 			byte[] bundles = new byte[0];
 			byte[] delimeter = UTF8Encoding.UTF8.GetBytes(System.Net.HttpUtility.UrlEncode(","));
