@@ -205,3 +205,64 @@ namespace System.Xml
         }
     }
 }
+
+namespace Microsoft.Devices
+{
+    public enum DeviceType
+    {
+        Emulator,
+        Device
+    }
+
+    /// <summary>
+    /// The kind of phone the app runs on: the stand-in is a device, so the native paths run.
+    /// </summary>
+    public static class Environment
+    {
+        public static DeviceType DeviceType { get; set; } = DeviceType.Device;
+    }
+}
+
+namespace Microsoft.Phone.InteropServices
+{
+    /// <summary>
+    /// Registers a native COM DLL of the app: 0 where its stand-in is present, else the
+    /// "module not found" error.
+    /// </summary>
+    public static class ComBridge
+    {
+        public const uint ModuleNotFound = 0x8007007E;
+
+        public static uint RegisterComDll(string componentDll, Guid clsid)
+        {
+            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                foreach (PhoneStandIn.NativeStandInAttribute standIn in assembly.GetCustomAttributes(typeof(PhoneStandIn.NativeStandInAttribute), false))
+                {
+                    if (string.Equals(standIn.Dll, componentDll, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return 0;
+                    }
+                }
+            }
+            return ModuleNotFound;
+        }
+    }
+}
+
+namespace PhoneStandIn
+{
+    /// <summary>
+    /// Marks an assembly that holds the stand-in of a native DLL.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class NativeStandInAttribute : Attribute
+    {
+        public NativeStandInAttribute(string dll)
+        {
+            Dll = dll;
+        }
+
+        public string Dll { get; private set; }
+    }
+}

@@ -24,7 +24,13 @@ namespace PhoneStandIn
         {
             { "DeviceName", "StandInPhone" },
             { "DeviceManufacturer", "StandIn" },
-            { "DeviceUniqueId", "stand-in-device-1" }
+            { "DeviceUniqueId", "stand-in-device-1" },
+            { "IMEI", "356938035643809" },
+            { "IMSI", "244051234567890" },
+            { "MCC", "244" },
+            { "MNC", "5" },
+            { "LAC", "4021" },
+            { "CellId", "12345" }
         };
 
         public static string Get(string key)
