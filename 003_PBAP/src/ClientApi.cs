@@ -665,12 +665,12 @@ namespace PBAP
             while (SUCCEEDED(pHeaderEnum.Next(1, out pHeader, out cEntries)))
             {               
                 OBEX_HEADER OH = new OBEX_HEADER();
-                OH = (OBEX_HEADER)Microsoft.Phone.InteropServices.Marshal.PtrToStructure(pHeader, OH.GetType());
+                OH = (OBEX_HEADER)Marshal.PtrToStructure(pHeader, OH.GetType());
                 if (cEntries == 1 && OH.bId == Native.OBEX_HEADER_APP_PARAMS)
                 {
                     uint dwLength = OH.value.ba.dwSize;
                     byte[] pAppParams = new byte[dwLength];
-                    Microsoft.Phone.InteropServices.Marshal.Copy(OH.value.ba.pbaData,pAppParams,0,(int)dwLength);
+                    Marshal.Copy(OH.value.ba.pbaData,pAppParams,0,(int)dwLength);
                     AppParam AppParams = new AppParam(pAppParams, (ushort)dwLength);
                     VcardCount = AppParams.getCount();
                 }

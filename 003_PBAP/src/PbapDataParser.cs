@@ -18,14 +18,16 @@ namespace PBAP
         public uint Count { get { return mVcardCount; } }
         
         string mpRemainder = "";
+        Decoder mDecoder = Encoding.UTF8.GetDecoder();
         string kmpStartVcard = "BEGIN:VCARD\r\n";
         string kmpEndVcard = "END:VCARD\r\n";
 
         public uint ParseOutVcards(byte[] pData, int dwDataLength, BackgroundWorker worker)
         {
-            // Each chunk is decoded on its own, so a multibyte character cut at a chunk boundary
-            // is not rebuilt from the carried-over text.
-            string s = Encoding.UTF8.GetString(pData, 0, dwDataLength);
+            // The decoder keeps the bytes of a multibyte character cut at a chunk boundary and
+            // completes it with the next chunk.
+            char[] chars = new char[mDecoder.GetCharCount(pData, 0, dwDataLength)];
+            string s = new string(chars, 0, mDecoder.GetChars(pData, 0, dwDataLength, chars, 0));
             if (mpRemainder.Length > 0)
             {
                 s = s.Insert(0, mpRemainder);

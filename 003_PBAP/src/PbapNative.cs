@@ -273,6 +273,22 @@ namespace PBAP
         [PreserveSig] int Write(string pszPropName, ref object pVar);
     }
 
+    /// <summary>
+    /// Enumerates property bags, such as the available transports.
+    /// </summary>
+    [ComImport, Guid(ComGuids.IID_IPropertyBagEnum), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IPropertyBagEnum
+    {
+    }
+
+    /// <summary>
+    /// A service registered with the OBEX layer.
+    /// </summary>
+    [ComImport, Guid(ComGuids.IID_IObexService), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IObexService
+    {
+    }
+
     [ComImport, Guid(ComGuids.IID_IImportVCard), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     internal interface IImportVCard 
     {

@@ -160,3 +160,23 @@ namespace System.Windows.Media.Imaging
         }
     }
 }
+
+namespace System.Windows.Media.Animation
+{
+    /// <summary>
+    /// Animations run nothing here; the namespace is imported by the project's files.
+    /// </summary>
+    public class Storyboard
+    {
+    }
+}
+
+namespace System.Windows.Ink
+{
+    /// <summary>
+    /// Ink is not drawn here; the namespace is imported by the project's files.
+    /// </summary>
+    public class Stroke
+    {
+    }
+}

@@ -30,7 +30,10 @@ namespace PhoneStandIn
             { "MCC", "244" },
             { "MNC", "5" },
             { "LAC", "4021" },
-            { "CellId", "12345" }
+            { "CellId", "12345" },
+            { "ObexPhoneAddress", "00:11:22:AA:BB:CC" },
+            { "ObexPhonebook", "phonebook.vcf" },
+            { "ObexPasskey", "" }
         };
 
         public static string Get(string key)
