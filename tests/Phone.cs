@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The phone under test: one app object, a clean screen and message log for each test.
+    /// The phone under test: a plain app object, a clean screen and message log for each test.
     /// </summary>
     public abstract class PhoneTest
     {
@@ -15,13 +15,8 @@ namespace Tests
         {
             Screen.Run(() =>
             {
-                if (Application.Current == null)
-                {
-                    new Application();
-                }
+                new Application();
                 System.Windows.Controls.Primitives.Popup.Open.Clear();
-                Application.Current.Resources.Clear();
-                Application.Current.RootVisual = null;
                 MessageBox.Shown.Clear();
                 MessageBox.Answer = MessageBoxResult.OK;
             });

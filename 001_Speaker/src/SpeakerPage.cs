@@ -72,8 +72,7 @@ namespace Speaker
 			{
 				this.NavigationService.Navigate(new Uri(ExitNavString, UriKind.Relative));
 			}
-
-			if(this.NavigationService.CanGoBack)
+			else if(this.NavigationService.CanGoBack)
 			{
 				this.NavigationService.GoBack();
 			}

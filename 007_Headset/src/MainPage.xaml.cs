@@ -216,14 +216,13 @@ namespace Headset
         private void Done_Click(object sender, RoutedEventArgs e)
         {
             String navString = this.GetExitNavString();
-            // Outside the test sequence the string is empty, so only the back navigation below can
-            // run.
+            // Outside the test sequence the string is empty, so only the back navigation below
+            // runs; a back navigation would replace the one to the pass/fail page.
             if (navString.Length != 0)
             {
                 this.NavigationService.Navigate(new Uri(navString, UriKind.Relative));
             }
-
-            if (this.NavigationService.CanGoBack)
+            else if (this.NavigationService.CanGoBack)
             {
                 this.NavigationService.GoBack();
             }

@@ -251,10 +251,6 @@ namespace System.Windows.Controls
     {
     }
 
-    public class Page : UserControl
-    {
-    }
-
     [ContentProperty("Items")]
     public class ItemsControl : Control
     {
@@ -327,5 +323,128 @@ namespace System.Windows.Controls
     {
         public ImageSource Source { get; set; }
         public Stretch Stretch { get; set; }
+    }
+}
+
+namespace System.Windows
+{
+    public class ExceptionRoutedEventArgs : RoutedEventArgs
+    {
+        public Exception ErrorException { get; internal set; }
+    }
+
+    public delegate void ExceptionRoutedEventHandler(object sender, ExceptionRoutedEventArgs e);
+}
+
+namespace System.Windows.Media
+{
+    public enum MediaElementState
+    {
+        Closed, Opening, Buffering, Playing, Paused, Stopped
+    }
+}
+
+namespace System.Windows.Controls
+{
+    /// <summary>
+    /// Plays its source file (an MP3 shipped with the app) for as long as the file lasts, then
+    /// raises MediaEnded; raises MediaFailed when the file can't be opened or read.
+    /// </summary>
+    public class MediaElement : FrameworkElement
+    {
+        static readonly int[] Mpeg1Layer3Kbps = { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320 };
+        Uri source;
+        System.Threading.Timer playing;
+
+        public bool AutoPlay { get; set; } = true;
+        public MediaElementState CurrentState { get; private set; } = MediaElementState.Closed;
+
+        public event RoutedEventHandler MediaEnded;
+        public event ExceptionRoutedEventHandler MediaFailed;
+
+        public Uri Source
+        {
+            get { return source; }
+            set
+            {
+                Stop();
+                source = value;
+                if (AutoPlay && value != null)
+                {
+                    Play();
+                }
+            }
+        }
+
+        public void Play()
+        {
+            TimeSpan length;
+            try
+            {
+                length = Duration(source);
+            }
+            catch (Exception e)
+            {
+                CurrentState = MediaElementState.Closed;
+                Dispatcher.BeginInvoke(() =>
+                {
+                    if (MediaFailed != null)
+                    {
+                        MediaFailed(this, new ExceptionRoutedEventArgs { OriginalSource = this, ErrorException = e });
+                    }
+                });
+                return;
+            }
+            Stop();
+            CurrentState = MediaElementState.Playing;
+            System.Threading.Timer own = null;
+            own = new System.Threading.Timer(_ => Dispatcher.BeginInvoke(() =>
+            {
+                if (playing == own)
+                {
+                    Stop();
+                    if (MediaEnded != null)
+                    {
+                        MediaEnded(this, new RoutedEventArgs { OriginalSource = this });
+                    }
+                }
+            }));
+            playing = own;
+            own.Change(length, System.Threading.Timeout.InfiniteTimeSpan);
+        }
+
+        public void Stop()
+        {
+            if (playing != null)
+            {
+                playing.Dispose();
+                playing = null;
+            }
+            if (CurrentState == MediaElementState.Playing)
+            {
+                CurrentState = MediaElementState.Stopped;
+            }
+        }
+
+        /// <summary>
+        /// How long an MPEG-1 Layer III file lasts, from its size and its first frame's bit rate.
+        /// </summary>
+        static TimeSpan Duration(Uri uri)
+        {
+            Resources.StreamResourceInfo info = uri == null ? null : Application.GetResourceStream(new Uri(uri.OriginalString.Replace("./", ""), UriKind.Relative));
+            if (info == null)
+            {
+                throw new IO.FileNotFoundException("Media not found: " + uri);
+            }
+            using (IO.Stream stream = info.Stream)
+            {
+                byte[] header = new byte[4];
+                if (stream.Read(header, 0, 4) < 4 || header[0] != 0xFF || (header[1] & 0xFE) != 0xFA || (header[2] >> 4) == 0 || (header[2] >> 4) == 15)
+                {
+                    throw new InvalidOperationException("Not an MPEG-1 Layer III file: " + uri);
+                }
+                return TimeSpan.FromSeconds(stream.Length * 8.0 / (Mpeg1Layer3Kbps[header[2] >> 4] * 1000));
+            }
+        }
     }
 }

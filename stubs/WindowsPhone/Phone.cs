@@ -10,13 +10,6 @@ using System.Text;
 using System.Xml;
 using PhoneStandIn;
 
-namespace Microsoft.Phone.Controls
-{
-    public class PhoneApplicationPage : System.Windows.Controls.Page
-    {
-    }
-}
-
 namespace Microsoft.Phone.Shell
 {
     /// <summary>
@@ -37,6 +30,60 @@ namespace Microsoft.Phone.Shell
         }
 
         public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
+
+        public event EventHandler<LaunchingEventArgs> Launching;
+        public event EventHandler<ActivatedEventArgs> Activated;
+        public event EventHandler<DeactivatedEventArgs> Deactivated;
+        public event EventHandler<ClosingEventArgs> Closing;
+
+        internal void RaiseLaunching()
+        {
+            if (Launching != null)
+            {
+                Launching(this, new LaunchingEventArgs());
+            }
+        }
+
+        internal void RaiseActivated()
+        {
+            if (Activated != null)
+            {
+                Activated(this, new ActivatedEventArgs { IsApplicationInstancePreserved = true });
+            }
+        }
+
+        internal void RaiseDeactivated()
+        {
+            if (Deactivated != null)
+            {
+                Deactivated(this, new DeactivatedEventArgs());
+            }
+        }
+
+        internal void RaiseClosing()
+        {
+            if (Closing != null)
+            {
+                Closing(this, new ClosingEventArgs());
+            }
+        }
+    }
+
+    public class LaunchingEventArgs : EventArgs
+    {
+    }
+
+    public class ActivatedEventArgs : EventArgs
+    {
+        public bool IsApplicationInstancePreserved { get; internal set; }
+    }
+
+    public class DeactivatedEventArgs : EventArgs
+    {
+    }
+
+    public class ClosingEventArgs : EventArgs
+    {
     }
 }
 
@@ -226,8 +273,9 @@ namespace Microsoft.Devices
 namespace Microsoft.Phone.InteropServices
 {
     /// <summary>
-    /// Registers a native COM DLL of the app: 0 where its stand-in is present, else the
-    /// "module not found" error.
+    /// Registers a native COM DLL of the app: 0 where its stand-in is present (an assembly of
+    /// the DLL's name, or one already loaded, marked NativeStandIn for it), else the "module not
+    /// found" error.
     /// </summary>
     public static class ComBridge
     {
@@ -235,6 +283,13 @@ namespace Microsoft.Phone.InteropServices
 
         public static uint RegisterComDll(string componentDll, Guid clsid)
         {
+            try
+            {
+                System.Reflection.Assembly.Load(System.IO.Path.GetFileNameWithoutExtension(componentDll));
+            }
+            catch (System.IO.IOException)
+            {
+            }
             foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 foreach (PhoneStandIn.NativeStandInAttribute standIn in assembly.GetCustomAttributes(typeof(PhoneStandIn.NativeStandInAttribute), false))

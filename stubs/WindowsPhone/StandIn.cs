@@ -103,11 +103,19 @@ namespace PhoneStandIn
         }
 
         /// <summary>
-        /// Waits until what the UI thread has queued so far has run.
+        /// Waits until the UI thread has run all it has queued, and what that queued in turn.
         /// </summary>
         public static void Idle()
         {
-            Run(() => { });
+            if (Deployment.Current.Dispatcher.CheckAccess())
+            {
+                return;
+            }
+            do
+            {
+                Run(() => { });
+            }
+            while (Deployment.Current.Dispatcher.Queued > 0);
         }
 
         /// <summary>
@@ -255,6 +263,17 @@ namespace PhoneStandIn
                     button.OnClick();
                 }
             });
+            Idle();
+        }
+
+        /// <summary>
+        /// Selects the item at an index of a list.
+        /// </summary>
+        public static void Select(string key, int index)
+        {
+            FrameworkElement element = Find(key);
+            Run(() => element.GetType().GetProperty("SelectedIndex").SetValue(element, index));
+            Idle();
         }
 
         /// <summary>
@@ -275,6 +294,157 @@ namespace PhoneStandIn
                     ((PasswordBox)element).Password = text;
                 }
             });
+            Idle();
+        }
+    }
+
+    /// <summary>
+    /// The phone's hardware, as the phone host works it: the headset socket and the keys.
+    /// Native driver stand-ins listen here.
+    /// </summary>
+    public static class Hardware
+    {
+        public static bool HeadsetPlugged { get; private set; }
+
+        public static event Action<bool> HeadsetChanged;
+        public static event Action<string> KeyPressed;
+
+        public static void PlugHeadset(bool plugged)
+        {
+            HeadsetPlugged = plugged;
+            if (HeadsetChanged != null)
+            {
+                HeadsetChanged(plugged);
+            }
+        }
+
+        public static void PressKey(string key)
+        {
+            if (KeyPressed != null)
+            {
+                KeyPressed(key);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Creates the coclass of a native DLL's stand-in by its class id, as COM activation does
+    /// for the phone's `new CoClass()`; null where ComBridge.RegisterComDll has not found it.
+    /// </summary>
+    public static class ComActivator
+    {
+        public static object CreateInstance(Guid clsid)
+        {
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (!assembly.IsDefined(typeof(NativeStandInAttribute), false))
+                {
+                    continue;
+                }
+                foreach (Type type in assembly.GetTypes())
+                {
+                    if (type.IsClass && type.IsDefined(typeof(System.Runtime.InteropServices.GuidAttribute), false) && type.GUID == clsid)
+                    {
+                        return Activator.CreateInstance(type, true);
+                    }
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// The phone that runs an app: starts it from its assembly, sends it to the background and
+    /// back, and presses its Back key.
+    /// </summary>
+    public static class Phone
+    {
+        /// <summary>
+        /// Creates the app's App, raises Launching, and navigates its frame to the start page
+        /// that its WMAppManifest.xml names.
+        /// </summary>
+        public static Application Start(string appAssembly)
+        {
+            Assembly assembly = Assembly.Load(appAssembly);
+            Type appType = assembly.GetTypes().First(t => typeof(Application).IsAssignableFrom(t));
+            string startPage;
+            using (System.IO.Stream manifest = assembly.GetManifestResourceStream("WMAppManifest.xml"))
+            {
+                startPage = (string)System.Xml.Linq.XDocument.Load(manifest).Descendants().First(e => e.Name.LocalName == "DefaultTask").Attribute("NavigationPage");
+            }
+            Application app = Screen.Run(() =>
+            {
+                Microsoft.Phone.Controls.PhoneApplicationFrame.Root = null;
+                Popup.Open.Clear();
+                Microsoft.Phone.Shell.PhoneApplicationService.Current.State.Clear();
+                Application created = (Application)Activator.CreateInstance(appType);
+                Microsoft.Phone.Controls.PhoneApplicationFrame frame = Frame ?? new Microsoft.Phone.Controls.PhoneApplicationFrame();
+                if (created.RootVisual == null)
+                {
+                    created.RootVisual = frame;
+                }
+                Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseLaunching();
+                frame.Navigate(new Uri("/" + startPage, UriKind.Relative));
+                return created;
+            });
+            Screen.Idle();
+            return app;
+        }
+
+        public static Microsoft.Phone.Controls.PhoneApplicationFrame Frame
+        {
+            get { return Microsoft.Phone.Controls.PhoneApplicationFrame.Root; }
+        }
+
+        /// <summary>
+        /// The Back key; false when it closed the app.
+        /// </summary>
+        public static bool Back()
+        {
+            bool open = Screen.Run(() => Frame.PressBack());
+            if (!open)
+            {
+                Screen.Run(() =>
+                {
+                    Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseClosing();
+                    Application.Current.Terminate();
+                });
+            }
+            Screen.Idle();
+            return open;
+        }
+
+        /// <summary>
+        /// The user leaves the app (Start key): the page is left and Deactivated raised.
+        /// </summary>
+        public static void Deactivate()
+        {
+            Screen.Run(() =>
+            {
+                Page page = Frame.Content as Page;
+                if (page != null)
+                {
+                    page.NavigatedFrom(new System.Windows.Navigation.NavigationEventArgs(new Uri("app://external/"), null, System.Windows.Navigation.NavigationMode.New));
+                }
+                Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseDeactivated();
+            });
+        }
+
+        /// <summary>
+        /// The user returns to the app: Activated raised and the page arrived at again.
+        /// </summary>
+        public static void Activate()
+        {
+            Screen.Run(() =>
+            {
+                Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseActivated();
+                Page page = Frame.Content as Page;
+                if (page != null)
+                {
+                    page.NavigatedTo(new System.Windows.Navigation.NavigationEventArgs(Frame.Source, page, System.Windows.Navigation.NavigationMode.Back));
+                }
+            });
+            Screen.Idle();
         }
     }
 }

@@ -289,6 +289,7 @@ namespace System.Windows
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
         public SilverlightHost Host { get; private set; }
         public UIElement RootVisual { get; set; }
+        public System.Collections.IList ApplicationLifetimeObjects { get; } = new List<object>();
 
         public event EventHandler<StartupEventArgs> Startup;
         public event EventHandler Exit;
@@ -464,6 +465,14 @@ namespace System.Windows.Threading
         public bool CheckAccess()
         {
             return Thread.CurrentThread == thread;
+        }
+
+        /// <summary>
+        /// How many actions wait to run.
+        /// </summary>
+        internal int Queued
+        {
+            get { return queue.Count; }
         }
 
         public DispatcherOperation BeginInvoke(Action a)
