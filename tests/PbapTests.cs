@@ -121,14 +121,14 @@ namespace Tests
             bool completed = false;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                VCardImporter importer = new VCardImporter();
+                VCardImporter importer = Screen.Run(() => new VCardImporter());
                 importer.VCardImportUpdate += progress.Add;
                 importer.VCardImportComplete += complete =>
                 {
                     completed = complete;
                     done.Set();
                 };
-                importer.StartVCardImporting(cards);
+                Screen.Run(() => importer.StartVCardImporting(cards));
                 Assert.True(done.Wait(10000));
             }
             Assert.True(completed);

@@ -71,14 +71,15 @@ namespace PBAPExample
 
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                VCardImporter importer = new VCardImporter();
+                // Made and started on the UI thread, which its progress is reported back to.
+                VCardImporter importer = Screen.Run(() => new VCardImporter());
                 importer.VCardImportUpdate += progress => Console.WriteLine("Imported " + progress + " of " + cards.Count);
                 importer.VCardImportComplete += complete =>
                 {
                     Console.WriteLine("Import complete: " + complete + ", contacts: " + ContactImporter.Contacts.Count);
                     done.Set();
                 };
-                importer.StartVCardImporting(cards.ToArray());
+                Screen.Run(() => importer.StartVCardImporting(cards.ToArray()));
                 done.Wait();
             }
             Console.WriteLine("Disconnect: " + client.Disconnect());

@@ -111,11 +111,10 @@ namespace PhoneStandIn
             {
                 return;
             }
-            do
+            while (Deployment.Current.Dispatcher.Busy)
             {
-                Run(() => { });
+                Thread.Sleep(1);
             }
-            while (Deployment.Current.Dispatcher.Queued > 0);
         }
 
         /// <summary>

@@ -436,6 +436,7 @@ namespace System.Windows.Threading
     {
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         readonly Thread thread;
+        int outstanding;
 
         internal Dispatcher()
         {
@@ -445,6 +446,7 @@ namespace System.Windows.Threading
 
         void Run()
         {
+            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
             foreach (Action action in queue.GetConsumingEnumerable())
             {
                 try
@@ -459,6 +461,10 @@ namespace System.Windows.Threading
                         Console.Error.WriteLine("Unhandled exception on the UI thread: " + inner);
                     }
                 }
+                finally
+                {
+                    Interlocked.Decrement(ref outstanding);
+                }
             }
         }
 
@@ -468,15 +474,16 @@ namespace System.Windows.Threading
         }
 
         /// <summary>
-        /// How many actions wait to run.
+        /// True while actions are queued or running.
         /// </summary>
-        internal int Queued
+        internal bool Busy
         {
-            get { return queue.Count; }
+            get { return Volatile.Read(ref outstanding) > 0; }
         }
 
         public DispatcherOperation BeginInvoke(Action a)
         {
+            Interlocked.Increment(ref outstanding);
             queue.Add(a);
             return new DispatcherOperation();
         }
@@ -484,6 +491,30 @@ namespace System.Windows.Threading
         public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
         {
             return BeginInvoke(() => d.DynamicInvoke(args));
+        }
+    }
+
+    /// <summary>
+    /// Posts to the UI thread, so that work begun there (a BackgroundWorker's events, say)
+    /// reports back there.
+    /// </summary>
+    public class DispatcherSynchronizationContext : SynchronizationContext
+    {
+        readonly Dispatcher dispatcher;
+
+        public DispatcherSynchronizationContext(Dispatcher dispatcher)
+        {
+            this.dispatcher = dispatcher;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            dispatcher.BeginInvoke(() => d(state));
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
         }
     }
 
