@@ -9,45 +9,11 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>
-    /// The device test sequence as the phone runs it: the app, its frame, the test pages and the
-    /// driver stand-ins.
-    /// </summary>
-    public class TestSequenceTests : IDisposable
+    public class TestSequenceTests : SequenceTest, IDisposable
     {
-        public TestSequenceTests()
-        {
-            ProdTestData.Results.Clear();
-            Hardware.PlugHeadset(false);
-            Phone.Start("CareTestSequence");
-        }
-
         public void Dispose()
         {
             Hardware.PlugHeadset(false);
-        }
-
-        static string Page
-        {
-            get { return Screen.Run(() => Phone.Frame.Source.OriginalString); }
-        }
-
-        static string Text(string name)
-        {
-            return Screen.Run(() =>
-            {
-                FrameworkElement element = Screen.Find(name);
-                return element is Button ? (string)((Button)element).Content : element is Image ? ((Image)element).Source.ToString() : ((TextBlock)element).Text;
-            });
-        }
-
-        static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !Screen.Run(condition); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(Screen.Run(condition));
         }
 
         [Fact]

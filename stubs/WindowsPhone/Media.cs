@@ -180,3 +180,101 @@ namespace System.Windows.Ink
     {
     }
 }
+
+namespace Microsoft.Xna.Framework
+{
+    /// <summary>
+    /// The files shipped with the app, by their path in its folder.
+    /// </summary>
+    public static class TitleContainer
+    {
+        public static System.IO.Stream OpenStream(string name)
+        {
+            return System.IO.File.OpenRead(System.IO.Path.Combine(AppContext.BaseDirectory, name.Replace('\\', '/')));
+        }
+    }
+
+    /// <summary>
+    /// XNA's update pump; the stand-in's sounds need none.
+    /// </summary>
+    public static class FrameworkDispatcher
+    {
+        public static void Update()
+        {
+        }
+    }
+}
+
+namespace Microsoft.Xna.Framework.Audio
+{
+    /// <summary>
+    /// A PCM WAV sound. Playing it puts it on the phone's list of played sounds, with the audio
+    /// output it went to.
+    /// </summary>
+    public class SoundEffect
+    {
+        readonly string name;
+
+        SoundEffect(string name, TimeSpan duration)
+        {
+            this.name = name;
+            Duration = duration;
+        }
+
+        public static float MasterVolume { get; set; } = 1.0f;
+
+        public TimeSpan Duration { get; private set; }
+
+        /// <summary>
+        /// Reads a RIFF WAVE file of PCM samples; anything else is refused.
+        /// </summary>
+        public static SoundEffect FromStream(System.IO.Stream stream)
+        {
+            System.IO.BinaryReader reader = new System.IO.BinaryReader(stream);
+            if (new string(reader.ReadChars(4)) != "RIFF" || reader.ReadInt32() < 0 || new string(reader.ReadChars(4)) != "WAVE")
+            {
+                throw new InvalidOperationException("Not a WAVE file");
+            }
+            int byteRate = 0;
+            while (stream.Position < stream.Length)
+            {
+                string chunk = new string(reader.ReadChars(4));
+                int size = reader.ReadInt32();
+                if (chunk == "fmt ")
+                {
+                    short format = reader.ReadInt16();
+                    reader.ReadInt16();
+                    reader.ReadInt32();
+                    byteRate = reader.ReadInt32();
+                    reader.ReadBytes(size - 12);
+                    if (format != 1)
+                    {
+                        throw new InvalidOperationException("Not PCM");
+                    }
+                }
+                else if (chunk == "data" && byteRate > 0)
+                {
+                    System.IO.FileStream file = stream as System.IO.FileStream;
+                    string name = file == null ? "sound" : System.IO.Path.GetRelativePath(AppContext.BaseDirectory, file.Name);
+                    return new SoundEffect(name, TimeSpan.FromSeconds((double)size / byteRate));
+                }
+                else
+                {
+                    reader.ReadBytes(size);
+                }
+            }
+            throw new InvalidOperationException("No PCM data");
+        }
+
+        public bool Play(float volume, float pitch, float pan)
+        {
+            PhoneStandIn.Hardware.Play(name);
+            return true;
+        }
+
+        public bool Play()
+        {
+            return Play(1, 0, 0);
+        }
+    }
+}

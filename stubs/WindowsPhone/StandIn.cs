@@ -201,6 +201,12 @@ namespace PhoneStandIn
                     {
                         text.AppendFormat(": \"{0}\"", shown.Replace("\n", "\\n"));
                     }
+                    PropertyInfo foreground = pair.Value.GetType().GetProperty("Foreground");
+                    System.Windows.Media.SolidColorBrush brush = foreground == null ? null : foreground.GetValue(pair.Value) as System.Windows.Media.SolidColorBrush;
+                    if (brush != null && !brush.Color.Equals(System.Windows.Media.Colors.White))
+                    {
+                        text.Append(" [colour " + brush.Color + "]");
+                    }
                     if (IsHidden(pair.Value))
                     {
                         text.Append(" [hidden]");
@@ -304,6 +310,29 @@ namespace PhoneStandIn
     public static class Hardware
     {
         public static bool HeadsetPlugged { get; private set; }
+
+        /// <summary>
+        /// Where sound goes: "default", "earpiece" or "loudspeaker".
+        /// </summary>
+        public static string AudioOutput { get; set; } = "default";
+
+        /// <summary>
+        /// The system volume, from 0 to 0xFFFFFFFF.
+        /// </summary>
+        public static uint Volume { get; set; } = 0x80000000;
+
+        /// <summary>
+        /// Every sound played, as "file on output", in order.
+        /// </summary>
+        public static readonly List<string> Played = new List<string>();
+
+        public static void Play(string sound)
+        {
+            lock (Played)
+            {
+                Played.Add(sound + " on " + AudioOutput);
+            }
+        }
 
         public static event Action<bool> HeadsetChanged;
         public static event Action<string> KeyPressed;

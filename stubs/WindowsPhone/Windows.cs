@@ -127,16 +127,22 @@ namespace System.Windows
     }
 
     /// <summary>
-    /// Keyed resources; a missing key reads as null, as in Silverlight.
+    /// Keyed resources; a key missing from an element's resources is looked up in its parents'
+    /// and the app's, and one missing everywhere reads as null.
     /// </summary>
     public class ResourceDictionary : Dictionary<object, object>
     {
+        /// <summary>
+        /// Where a key missing here is looked up: an element's parent, then the app.
+        /// </summary>
+        internal Func<object, object> Fallback;
+
         public new object this[object key]
         {
             get
             {
                 object value;
-                return TryGetValue(key, out value) ? value : null;
+                return TryGetValue(key, out value) ? value : Fallback != null ? Fallback(key) : null;
             }
             set { base[key] = value; }
         }
@@ -165,7 +171,7 @@ namespace System.Windows
         public object Tag { get; set; }
         public object DataContext { get; set; }
         public FrameworkElement Parent { get; internal set; }
-        public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
+        public ResourceDictionary Resources { get; set; }
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
         public double ActualWidth { get; set; }
@@ -174,6 +180,14 @@ namespace System.Windows
         public HorizontalAlignment HorizontalAlignment { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
         public object Style { get; set; }
+
+        public FrameworkElement()
+        {
+            Resources = new ResourceDictionary
+            {
+                Fallback = key => Parent != null ? Parent.Resources[key] : Application.Current != null ? Application.Current.Resources[key] : null
+            };
+        }
 
         public event RoutedEventHandler Loaded;
 
@@ -279,6 +293,15 @@ namespace System.Windows
         {
             current = this;
             Host = new SilverlightHost();
+            // The phone's theme (dark, blue accent), which it puts in every app's resources.
+            Resources["PhoneBackgroundColor"] = Media.Colors.Black;
+            Resources["PhoneForegroundColor"] = Media.Colors.White;
+            Resources["PhoneAccentColor"] = Media.Color.FromArgb(255, 0x1B, 0xA1, 0xE2);
+            Resources["PhoneBackgroundBrush"] = new Media.SolidColorBrush(Media.Colors.Black);
+            Resources["PhoneForegroundBrush"] = new Media.SolidColorBrush(Media.Colors.White);
+            Resources["PhoneAccentBrush"] = new Media.SolidColorBrush((Media.Color)Resources["PhoneAccentColor"]);
+            Resources["PhoneFontSizeNormal"] = 20.0;
+            Resources["PhoneFontSizeMediumLarge"] = 25.333;
         }
 
         public static Application Current
