@@ -30,7 +30,7 @@ namespace Tests
     /// The device test sequence as the phone runs it: the app, its frame, the test pages and the
     /// driver stand-ins.
     /// </summary>
-    public abstract class SequenceTest
+    public abstract class SequenceTest : ProgramTest
     {
         protected SequenceTest()
         {
@@ -38,6 +38,13 @@ namespace Tests
             Hardware.PlugHeadset(false);
             Phone.Start("CareTestSequence");
         }
+    }
+
+    /// <summary>
+    /// A program run by the phone stand-in, seen as the user sees it.
+    /// </summary>
+    public abstract class ProgramTest
+    {
 
         protected static string Page
         {

@@ -39,7 +39,6 @@ namespace PhoneHost
                 {
                     Console.WriteLine("error: " + e.Message);
                 }
-                Screen.Idle();
                 Print();
             }
             return 0;
@@ -93,6 +92,10 @@ namespace PhoneHost
         /// </summary>
         static void Print()
         {
+            // Work started off the UI thread (a download, say) reports back soon after.
+            Screen.Idle();
+            System.Threading.Thread.Sleep(300);
+            Screen.Idle();
             Console.WriteLine("page: " + (Phone.Frame == null || Phone.Frame.Source == null ? "(none)" : Phone.Frame.Source.OriginalString));
             Console.Write(Screen.Describe());
         }

@@ -106,6 +106,8 @@ namespace System.Windows.Controls
     [ContentProperty("Text")]
     public class TextBlock : FrameworkElement
     {
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBlock), null);
+
         public string Text { get; set; }
         public Brush Foreground { get; set; }
         public double FontSize { get; set; }
@@ -252,7 +254,7 @@ namespace System.Windows.Controls
     }
 
     [ContentProperty("Items")]
-    public class ItemsControl : Control
+    public partial class ItemsControl : Control
     {
         public ItemsControl()
         {
@@ -260,11 +262,6 @@ namespace System.Windows.Controls
         }
 
         public ItemCollection Items { get; private set; }
-
-        internal override IEnumerable<object> LogicalChildren
-        {
-            get { return Items; }
-        }
     }
 }
 
@@ -444,6 +441,197 @@ namespace System.Windows.Controls
                     throw new InvalidOperationException("Not an MPEG-1 Layer III file: " + uri);
                 }
                 return TimeSpan.FromSeconds(stream.Length * 8.0 / (Mpeg1Layer3Kbps[header[2] >> 4] * 1000));
+            }
+        }
+    }
+}
+
+namespace System.Windows
+{
+    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
+    {
+        public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
+        {
+            OldValue = oldValue;
+            NewValue = newValue;
+        }
+
+        public T OldValue { get; private set; }
+        public T NewValue { get; private set; }
+    }
+
+    public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
+
+    /// <summary>
+    /// The XAML of a list item, made into elements for each item.
+    /// </summary>
+    public class DataTemplate
+    {
+        internal Xml.Linq.XElement Xml;
+        internal object Component;
+
+        public DependencyObject LoadContent()
+        {
+            return Xml == null ? null : (DependencyObject)Markup.XamlLoader.Create(Xml, Component);
+        }
+    }
+
+    public partial class UIElement
+    {
+        public event Input.MouseButtonEventHandler MouseLeftButtonDown;
+    }
+}
+
+namespace System.Windows.Input
+{
+    public class MouseEventArgs : RoutedEventArgs
+    {
+        public Point GetPosition(UIElement relativeTo)
+        {
+            return new Point();
+        }
+    }
+
+    public class MouseButtonEventArgs : MouseEventArgs
+    {
+    }
+
+    public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
+}
+
+namespace System.Windows.Controls
+{
+    public class SelectionChangedEventArgs : RoutedEventArgs
+    {
+        public SelectionChangedEventArgs(Collections.IList removedItems, Collections.IList addedItems)
+        {
+            RemovedItems = removedItems;
+            AddedItems = addedItems;
+        }
+
+        public Collections.IList AddedItems { get; private set; }
+        public Collections.IList RemovedItems { get; private set; }
+    }
+
+    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
+
+    public partial class ItemsControl
+    {
+        Collections.IEnumerable itemsSource;
+        DataTemplate itemTemplate;
+        readonly List<FrameworkElement> containers = new List<FrameworkElement>();
+
+        /// <summary>
+        /// The data items; each is shown through the item template with itself as data context.
+        /// </summary>
+        public Collections.IEnumerable ItemsSource
+        {
+            get { return itemsSource; }
+            set
+            {
+                itemsSource = value;
+                Items.Clear();
+                if (value != null)
+                {
+                    foreach (object item in value)
+                    {
+                        Items.Add(item);
+                    }
+                }
+                Generate();
+            }
+        }
+
+        public DataTemplate ItemTemplate
+        {
+            get { return itemTemplate; }
+            set
+            {
+                itemTemplate = value;
+                Generate();
+            }
+        }
+
+        void Generate()
+        {
+            containers.Clear();
+            foreach (object item in Items)
+            {
+                FrameworkElement container = item as FrameworkElement;
+                if (container == null)
+                {
+                    container = (itemTemplate == null ? null : itemTemplate.LoadContent() as FrameworkElement) ?? new TextBlock { Text = Convert.ToString(item) };
+                    container.DataContext = item;
+                }
+                containers.Add((FrameworkElement)Adopt(container));
+            }
+        }
+
+        internal override IEnumerable<object> LogicalChildren
+        {
+            get
+            {
+                if (itemsSource == null)
+                {
+                    return Items;
+                }
+                return containers.Cast<object>();
+            }
+        }
+    }
+
+    /// <summary>
+    /// A list with one selected item.
+    /// </summary>
+    public class ListBox : ItemsControl
+    {
+        int selectedIndex = -1;
+
+        public event SelectionChangedEventHandler SelectionChanged;
+
+        public int SelectedIndex
+        {
+            get { return selectedIndex; }
+            set
+            {
+                object old = SelectedItem;
+                selectedIndex = value >= 0 && value < Items.Count ? value : -1;
+                object selected = SelectedItem;
+                if (!Equals(old, selected) && SelectionChanged != null)
+                {
+                    SelectionChanged(this, new SelectionChangedEventArgs(old == null ? new object[0] : new[] { old }, selected == null ? new object[0] : new[] { selected }));
+                }
+            }
+        }
+
+        public object SelectedItem
+        {
+            get { return selectedIndex >= 0 ? Items[selectedIndex] : null; }
+            set { SelectedIndex = value == null ? -1 : Items.IndexOf(value); }
+        }
+    }
+
+    public class ProgressBar : Control
+    {
+        double value;
+
+        public double Minimum { get; set; }
+        public double Maximum { get; set; } = 100;
+        public bool IsIndeterminate { get; set; }
+
+        public event RoutedPropertyChangedEventHandler<double> ValueChanged;
+
+        public double Value
+        {
+            get { return value; }
+            set
+            {
+                double old = this.value;
+                this.value = value;
+                if (old != value && ValueChanged != null)
+                {
+                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(old, value));
+                }
             }
         }
     }

@@ -213,6 +213,7 @@ namespace Microsoft.Phone.Controls
     {
         public PageOrientation Orientation { get; set; }
         public SupportedPageOrientation SupportedOrientations { get; set; }
+        public Microsoft.Phone.Shell.IApplicationBar ApplicationBar { get; set; }
         public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
 
         public event EventHandler<CancelEventArgs> BackKeyPress;
@@ -256,6 +257,7 @@ namespace Microsoft.Phone.Controls
         public static PhoneApplicationFrame Root { get; internal set; }
 
         public Uri Source { get; private set; }
+        public PageOrientation Orientation { get; set; } = PageOrientation.Portrait;
 
         public bool CanGoBack
         {

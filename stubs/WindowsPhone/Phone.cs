@@ -15,7 +15,7 @@ namespace Microsoft.Phone.Shell
     /// <summary>
     /// The app's lifetime service; State survives deactivation but not termination.
     /// </summary>
-    public class PhoneApplicationService
+    public partial class PhoneApplicationService
     {
         static PhoneApplicationService current = new PhoneApplicationService();
 
@@ -319,5 +319,138 @@ namespace PhoneStandIn
         }
 
         public string Dll { get; private set; }
+    }
+}
+
+namespace Microsoft.Phone.BackgroundTransfer
+{
+    public enum TransferStatus
+    {
+        None,
+        Transferring,
+        Waiting,
+        WaitingForWiFi,
+        WaitingForExternalPower,
+        WaitingForExternalPowerDueToBatterySaverMode,
+        WaitingForNonVoiceBlockingNetwork,
+        Paused,
+        Completed,
+        Unknown
+    }
+}
+
+namespace Microsoft.Phone.Tasks
+{
+    /// <summary>
+    /// The phone's connection settings; the namespace is imported by the project's files.
+    /// </summary>
+    public class ConnectionSettingsTask
+    {
+    }
+}
+
+namespace Microsoft.Phone.Shell
+{
+    public enum IdleDetectionMode
+    {
+        Enabled,
+        Disabled
+    }
+
+    public partial class PhoneApplicationService
+    {
+        public IdleDetectionMode UserIdleDetectionMode { get; set; }
+    }
+
+    public interface IApplicationBarMenuItem
+    {
+        string Text { get; set; }
+        bool IsEnabled { get; set; }
+        event EventHandler Click;
+    }
+
+    /// <summary>
+    /// A page's application bar: icon buttons and menu items, tapped by their text.
+    /// </summary>
+    public interface IApplicationBar
+    {
+        System.Collections.IList Buttons { get; }
+        System.Collections.IList MenuItems { get; }
+        bool IsVisible { get; set; }
+        bool IsMenuEnabled { get; set; }
+    }
+
+    public class ApplicationBar : IApplicationBar
+    {
+        public System.Collections.IList Buttons { get; } = new List<object>();
+        public System.Collections.IList MenuItems { get; } = new List<object>();
+        public bool IsVisible { get; set; } = true;
+        public bool IsMenuEnabled { get; set; } = true;
+    }
+
+    public class ApplicationBarMenuItem : IApplicationBarMenuItem
+    {
+        public string Text { get; set; }
+        public bool IsEnabled { get; set; } = true;
+
+        public event EventHandler Click;
+
+        /// <summary>
+        /// What a tap on it does.
+        /// </summary>
+        internal void OnClick()
+        {
+            if (Click != null)
+            {
+                Click(this, EventArgs.Empty);
+            }
+        }
+    }
+
+    public class ApplicationBarIconButton : ApplicationBarMenuItem
+    {
+        public Uri IconUri { get; set; }
+    }
+}
+
+namespace Microsoft.Phone.Controls
+{
+    /// <summary>
+    /// The toolkit's frame with page transitions; nothing is animated here.
+    /// </summary>
+    public class TransitionFrame : PhoneApplicationFrame
+    {
+    }
+
+    public class MenuItem : System.Windows.Controls.ContentControl
+    {
+        public object Header { get; set; }
+
+        public event System.Windows.RoutedEventHandler Click;
+    }
+
+    /// <summary>
+    /// The toolkit's context menu, shown on tap and hold.
+    /// </summary>
+    public class ContextMenu : System.Windows.Controls.ItemsControl
+    {
+        public double VerticalOffset { get; set; }
+    }
+
+    public static class ContextMenuService
+    {
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<System.Windows.DependencyObject, ContextMenu> menus = new System.Runtime.CompilerServices.ConditionalWeakTable<System.Windows.DependencyObject, ContextMenu>();
+
+        public static void SetContextMenu(System.Windows.DependencyObject element, ContextMenu value)
+        {
+            menus.AddOrUpdate(element, value);
+            ((System.Windows.FrameworkElement)element).Adopt(value);
+        }
+
+        public static ContextMenu GetContextMenu(System.Windows.DependencyObject element)
+        {
+            ContextMenu menu;
+            return menus.TryGetValue(element, out menu) ? menu : null;
+        }
     }
 }

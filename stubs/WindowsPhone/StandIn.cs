@@ -217,6 +217,10 @@ namespace PhoneStandIn
                     }
                     text.AppendLine();
                 }
+                foreach (Microsoft.Phone.Shell.ApplicationBarMenuItem item in AppBarItems())
+                {
+                    text.AppendFormat("  {0} ({1}){2}", item.Text, item.GetType().Name, item.IsEnabled ? "" : " [disabled]").AppendLine();
+                }
                 return text.ToString();
             });
         }
@@ -252,10 +256,44 @@ namespace PhoneStandIn
         }
 
         /// <summary>
-        /// Taps a button, found by its key or its text.
+        /// The application bar's buttons and, where its menu is enabled, menu items of the page
+        /// shown, while the bar is visible.
+        /// </summary>
+        static List<Microsoft.Phone.Shell.ApplicationBarMenuItem> AppBarItems()
+        {
+            Microsoft.Phone.Controls.PhoneApplicationFrame frame = Application.Current == null ? null : Application.Current.RootVisual as Microsoft.Phone.Controls.PhoneApplicationFrame;
+            Microsoft.Phone.Controls.PhoneApplicationPage page = frame == null ? null : frame.Content as Microsoft.Phone.Controls.PhoneApplicationPage;
+            Microsoft.Phone.Shell.IApplicationBar bar = page == null ? null : page.ApplicationBar;
+            List<Microsoft.Phone.Shell.ApplicationBarMenuItem> items = new List<Microsoft.Phone.Shell.ApplicationBarMenuItem>();
+            if (bar != null && bar.IsVisible)
+            {
+                items.AddRange(bar.Buttons.OfType<Microsoft.Phone.Shell.ApplicationBarMenuItem>());
+                if (bar.IsMenuEnabled)
+                {
+                    items.AddRange(bar.MenuItems.OfType<Microsoft.Phone.Shell.ApplicationBarMenuItem>());
+                }
+            }
+            return items;
+        }
+
+        /// <summary>
+        /// Taps a button, found by its key or its text, or an application bar item by its text.
         /// </summary>
         public static void Tap(string key)
         {
+            Microsoft.Phone.Shell.ApplicationBarMenuItem barItem = Run(() => AppBarItems().FirstOrDefault(i => i.Text == key));
+            if (barItem != null)
+            {
+                Run(() =>
+                {
+                    if (barItem.IsEnabled)
+                    {
+                        barItem.OnClick();
+                    }
+                });
+                Idle();
+                return;
+            }
             Button button = Find(key) as Button;
             if (button == null)
             {

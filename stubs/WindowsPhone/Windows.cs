@@ -13,7 +13,7 @@ namespace System.Windows
     /// <summary>
     /// Base of every element: knows the UI dispatcher.
     /// </summary>
-    public class DependencyObject
+    public partial class DependencyObject
     {
         public Threading.Dispatcher Dispatcher
         {
@@ -153,7 +153,7 @@ namespace System.Windows
         }
     }
 
-    public class UIElement : DependencyObject
+    public partial class UIElement : DependencyObject
     {
         public Visibility Visibility { get; set; }
         public double Opacity { get; set; } = 1;
@@ -163,13 +163,12 @@ namespace System.Windows
     /// An element with a name, resources and a parent; names given in XAML are found again with
     /// FindName.
     /// </summary>
-    public class FrameworkElement : UIElement
+    public partial class FrameworkElement : UIElement
     {
         internal Dictionary<string, object> NameScope;
 
         public string Name { get; set; }
         public object Tag { get; set; }
-        public object DataContext { get; set; }
         public FrameworkElement Parent { get; internal set; }
         public ResourceDictionary Resources { get; set; }
         public double Width { get; set; } = double.NaN;
@@ -216,6 +215,7 @@ namespace System.Windows
             if (element != null)
             {
                 element.Parent = this;
+                element.RefreshBindings();
             }
             return child;
         }
@@ -265,6 +265,7 @@ namespace System.Windows
         }
 
         public FrameworkElement Content { get; private set; }
+        public Interop.Settings Settings { get; } = new Interop.Settings();
     }
 
     public class StartupEventArgs : EventArgs
@@ -300,6 +301,7 @@ namespace System.Windows
             Resources["PhoneBackgroundBrush"] = new Media.SolidColorBrush(Media.Colors.Black);
             Resources["PhoneForegroundBrush"] = new Media.SolidColorBrush(Media.Colors.White);
             Resources["PhoneAccentBrush"] = new Media.SolidColorBrush((Media.Color)Resources["PhoneAccentColor"]);
+            Resources["PhoneLightThemeVisibility"] = Visibility.Collapsed;
             Resources["PhoneFontSizeNormal"] = 20.0;
             Resources["PhoneFontSizeMediumLarge"] = 25.333;
         }
@@ -428,6 +430,14 @@ namespace System.Windows
             Console.WriteLine("MessageBox: " + (string.IsNullOrEmpty(caption) ? "" : caption + ": ") + messageBoxText);
             return button == MessageBoxButton.OK ? MessageBoxResult.OK : Answer;
         }
+    }
+}
+
+namespace System.Windows.Interop
+{
+    public class Settings
+    {
+        public bool EnableFrameRateCounter { get; set; }
     }
 }
 

@@ -2,6 +2,7 @@
 // tree of a component from the XAML embedded in its assembly.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -122,7 +123,18 @@ namespace System.Windows.Markup
                     object value;
                     if (TryValue(attribute.Value, property.PropertyType, component, out value))
                     {
-                        property.SetValue(target, value);
+                        Data.Binding binding = value as Data.Binding;
+                        if (binding != null && property.PropertyType != typeof(Data.Binding))
+                        {
+                            if (target is FrameworkElement)
+                            {
+                                ((FrameworkElement)target).Bind(property.Name, binding);
+                            }
+                        }
+                        else
+                        {
+                            property.SetValue(target, value);
+                        }
                     }
                 }
             }
@@ -141,7 +153,19 @@ namespace System.Windows.Markup
                 string tag = child.Name.LocalName;
                 if (tag.Contains("."))
                 {
-                    PropertyInfo property = type.GetProperty(tag.Substring(tag.LastIndexOf('.') + 1), Members);
+                    string propertyName = tag.Substring(tag.LastIndexOf('.') + 1);
+                    PropertyInfo property = type.GetProperty(propertyName, Members);
+                    Type owner = Resolve(child.Name.Namespace + tag.Substring(0, tag.LastIndexOf('.')));
+                    MethodInfo attach = owner == null ? null : owner.GetMethod("Set" + propertyName, BindingFlags.Public | BindingFlags.Static);
+                    if (property == null && attach != null)
+                    {
+                        // An attached property, set through its owner's Set method.
+                        foreach (XElement item in child.Elements())
+                        {
+                            attach.Invoke(null, new[] { target, Create(item, component) });
+                        }
+                        continue;
+                    }
                     if (property == null)
                     {
                         continue;
@@ -188,7 +212,7 @@ namespace System.Windows.Markup
             }
         }
 
-        static object Create(XElement element, object component)
+        internal static object Create(XElement element, object component)
         {
             Type type = Resolve(element.Name);
             if (type == null)
@@ -196,6 +220,19 @@ namespace System.Windows.Markup
                 return null;
             }
             object created = Activator.CreateInstance(type, true);
+            DataTemplate template = created as DataTemplate;
+            if (template != null)
+            {
+                // A template's content is made for each item, when it is loaded.
+                template.Xml = element.Elements().FirstOrDefault();
+                template.Component = component;
+                string name = (string)element.Attribute(XamlNs + "Name");
+                if (name != null)
+                {
+                    SetName(template, name, component);
+                }
+                return created;
+            }
             Fill(element, created, component);
             return created;
         }
@@ -264,7 +301,7 @@ namespace System.Windows.Markup
             ResourceDictionary dictionary = collection as ResourceDictionary;
             if (dictionary != null)
             {
-                string key = element == null ? null : (string)element.Attribute(XamlNs + "Key");
+                string key = element == null ? null : (string)element.Attribute(XamlNs + "Key") ?? (string)element.Attribute(XamlNs + "Name");
                 dictionary[key ?? child.GetType().FullName] = child;
             }
             else
@@ -282,13 +319,7 @@ namespace System.Windows.Markup
             value = null;
             if (text.StartsWith("{") && !text.StartsWith("{}"))
             {
-                string[] parts = text.Trim('{', '}').Split(new[] { ' ' }, 2);
-                if (parts[0] == "StaticResource" && parts.Length == 2)
-                {
-                    value = FindResource(parts[1].Trim(), component);
-                    return value != null && type.IsInstanceOfType(value);
-                }
-                return parts[0] == "x:Null" && !type.IsValueType;
+                return TryExtension(text, type, component, out value);
             }
             if (text.StartsWith("{}"))
             {
@@ -303,6 +334,67 @@ namespace System.Windows.Markup
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// A markup extension: {StaticResource key}, {x:Null}, or {Binding path, Name=value...},
+        /// whose values may be extensions too.
+        /// </summary>
+        static bool TryExtension(string text, Type type, object component, out object value)
+        {
+            value = null;
+            string inner = text.Substring(1, text.Length - 2).Trim();
+            int space = inner.IndexOf(' ');
+            string name = space < 0 ? inner : inner.Substring(0, space);
+            List<string> parts = new List<string>();
+            int depth = 0, start = space < 0 ? inner.Length : space + 1;
+            for (int i = start; i <= inner.Length; i++)
+            {
+                if (i == inner.Length || (inner[i] == ',' && depth == 0))
+                {
+                    if (inner.Substring(start, i - start).Trim().Length > 0)
+                    {
+                        parts.Add(inner.Substring(start, i - start).Trim());
+                    }
+                    start = i + 1;
+                }
+                else if (inner[i] == '{')
+                {
+                    depth++;
+                }
+                else if (inner[i] == '}')
+                {
+                    depth--;
+                }
+            }
+            if (name == "StaticResource" && parts.Count == 1)
+            {
+                value = FindResource(parts[0], component);
+                return value != null && type.IsInstanceOfType(value);
+            }
+            if (name == "x:Null")
+            {
+                return !type.IsValueType;
+            }
+            if (name != "Binding")
+            {
+                return false;
+            }
+            Data.Binding binding = new Data.Binding();
+            foreach (string part in parts)
+            {
+                int equals = part.IndexOf('=');
+                string key = equals < 0 ? "Path" : part.Substring(0, equals).Trim();
+                string setting = equals < 0 ? part : part.Substring(equals + 1).Trim();
+                PropertyInfo property = typeof(Data.Binding).GetProperty(key);
+                object converted;
+                if (property != null && TryValue(setting, property.PropertyType == typeof(object) ? typeof(object) : property.PropertyType, component, out converted))
+                {
+                    property.SetValue(binding, converted);
+                }
+            }
+            value = binding;
+            return true;
         }
 
         static object FindResource(string key, object component)
