@@ -57,10 +57,16 @@ namespace Tests
                 }
             }
             IsolatedStorageSettings.ApplicationSettings.Remove("MapVersionString");
+            MessageBox.Answer = MessageBoxResult.OK;
             ContentFileManager.Instance.Scan();
         }
 
         protected MapDataServer.MapDataServer Server { get; private set; }
+
+        /// <summary>
+        /// The exceptions the program left unhandled on the UI thread.
+        /// </summary>
+        protected System.Collections.Generic.List<Exception> Errors { get; } = new System.Collections.Generic.List<Exception>();
 
         /// <summary>
         /// Starts Maploader and waits for the catalogue.
@@ -68,6 +74,7 @@ namespace Tests
         protected void Start()
         {
             Phone.Start("Maploader");
+            Screen.Run(() => Application.Current.UnhandledException += (s, e) => Errors.Add(e.ExceptionObject));
             WaitFor(() => Screen.Find("ctlProgress").Visibility == Visibility.Collapsed);
         }
 

@@ -96,7 +96,7 @@ namespace Maploader
 					if (e.errorCode == 14) // needs more free storage
 					{
 						var sizeToFree = e.MissingFreeSpace;
-						var msg = string.Format(StringResources.wp7_maploader_free_up_space_fmt, Helper.FormattedSize(sizeToFree));
+						var msg = string.Format(StringResources.wp7_maploader_free_up_space_fmt, Helper.FormattedSize(sizeToFree), StringResources.wp7_maploader_install_btn);
 						ShowErrorMessage(msg);
 						// Unsubscribing here pairs with the subscription in StartInstallRegion;
 						// without it a retry would receive each event twice.
@@ -131,7 +131,7 @@ namespace Maploader
 					// provided Helper.ToPercentage divides as named.
 					var percent = Helper.ToPercentage(e.currentValue, ctlProgress.Maximum);
 					var installedTemplate = StringResources.wp7_maploader_downloading_number_fmt;
-					installationStatus.Text = String.Format(installedTemplate, percent);
+					installationStatus.Text = String.Format(installedTemplate, percent, 100);
 					break;
 				case ProgressState.DownloadResuming:
 					installationStatus.Text = StringResources.wp7_maploader_reconnecting;
@@ -143,7 +143,7 @@ namespace Maploader
 					ctlProgress.Value = e.currentValue;
 					var percent2 = Helper.ToPercentage(e.currentValue, ctlProgress.Maximum);
 					var installTemplate = StringResources.wp7_maploader_install_progress_fmt;
-					installationStatus.Text = String.Format(installTemplate, percent2);
+					installationStatus.Text = String.Format(installTemplate, AddRegionViewModel.Instance.DownloadRegionName, percent2, 100);
 					break;
 				case ProgressState.InstallationCompleted:
 					regionManager.InstallationProgress -= InstallationProgressHandler;

@@ -48,9 +48,8 @@ namespace Maploader
             get
             {
                 string error = StringResources.wp7_maploader_connect_to_network;
-                // The manager's error text is inserted into the format string in place of {0}, if
-                // the string contains one.
-                string result = string.Format(error, RegionManager.Instance.ErrorText);
+                // As on the main page: a line break for {0} and the manager's error text for {1}.
+                string result = string.Format(error, "\n", RegionManager.Instance.ErrorText);
                 return result;
             }
         }

@@ -36,6 +36,11 @@ namespace MapDataServer
         public Uri Uri { get; private set; }
 
         /// <summary>
+        /// A slow network: the pause after each 4 KB of a file; none by default.
+        /// </summary>
+        public TimeSpan Throttle { get; set; }
+
+        /// <summary>
         /// How many requests it has answered.
         /// </summary>
         public int Requests { get; private set; }
@@ -91,7 +96,12 @@ namespace MapDataServer
                 from = 0;
             }
             context.Response.ContentLength64 = data.Length - from;
-            context.Response.OutputStream.Write(data, (int)from, (int)(data.Length - from));
+            for (long at = from; at < data.Length; at += 4096)
+            {
+                context.Response.OutputStream.Write(data, (int)at, (int)Math.Min(4096, data.Length - at));
+                context.Response.OutputStream.Flush();
+                Thread.Sleep(Throttle);
+            }
         }
 
         public void Dispose()
