@@ -6,6 +6,7 @@ using System.Device.Location;
 using MeldaNia.COM;
 using Microsoft.Phone.InteropServices;
 using GCHandleType = System.Runtime.InteropServices.GCHandleType;
+using GCHandle = System.Runtime.InteropServices.GCHandle;
 
 namespace MeldaNia
 {

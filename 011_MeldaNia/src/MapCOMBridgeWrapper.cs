@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.InteropServices;
 using System.Device.Location;
 using System.Windows;
 using System.Windows.Ink;
@@ -124,7 +125,7 @@ namespace MeldaNia
         /// </summary>
         internal void SetBitmap(WriteableBitmap bitmap)
         {
-            if (gch != null)
+            if (gch.IsAllocated)
                 gch.Free();
             // Pixels holds one int per pixel, e.g. 480 x 800 gives 384000 ints, or 1536000 bytes.
             gch = GCHandle.Alloc(bitmap.Pixels, System.Runtime.InteropServices.GCHandleType.Pinned);
@@ -139,6 +140,13 @@ namespace MeldaNia
         public void MapInvalidated()
         {
             mapControlImpl.MapInvalidated();
+        }
+
+        /// <summary>
+        /// The engine has drawn into the bitmap; MapControlImpl invalidates it after Render.
+        /// </summary>
+        public void MapDrawn()
+        {
         }
 
         internal void Render()

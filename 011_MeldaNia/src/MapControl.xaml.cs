@@ -54,6 +54,11 @@ namespace MeldaNia
 
         #region Events
         public event System.EventHandler<System.EventArgs> AnimationDoneEvent;
+
+        /// <summary>
+        /// The configuration of this map: detail, animation, features shown and scheme.
+        /// </summary>
+        public MapConfiguration Configuration { get; internal set; }
         #endregion
 
         #region DependencyProperty implementation

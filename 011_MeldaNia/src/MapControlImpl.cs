@@ -81,6 +81,7 @@ namespace MeldaNia
 
             // Initialize the DLL
             mapCOMBridgeWrapper = new MapCOMBridgeWrapper(this);
+            mapControl.Configuration = new MapConfiguration(mapCOMBridgeWrapper);
 
             this.SetupBitmap();
             // Caching the image as a bitmap lets the UI compose it without re-rasterising on every

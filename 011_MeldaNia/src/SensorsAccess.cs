@@ -306,6 +306,43 @@ namespace MeldaNia
         /// The member order sets the ints sent to the engine, so inserting a member shifts every
         /// later value.
         /// </summary>
+        /**
+         * Enables/disables the compass
+         * @param enabled 0=disabled, !=0 enabled
+         */
+        public void SetCompassEnabled(Int32 enabled)
+        {
+            compassEnabled = enabled != 0;
+        }
+
+        /**
+         * Returns enabled state of the compass
+         * @param enabled 0=disabled, !=0 enabled
+         */
+        public void IsCompassEnabled(out Int32 enabled)
+        {
+            enabled = compassEnabled ? 1 : 0;
+        }
+
+        /**
+         * Returns the compass calibration state, 0 when no calibration is needed
+         */
+        public void GetCompassCalibrationState(out Int32 calibrationState)
+        {
+            calibrationState = 0;
+        }
+
+        /**
+         * Returns the compass heading in degrees
+         * @param errorCode 0 if the heading is known; -1, as for an unknown last position, while
+         * no compass reading has been handed on
+         */
+        public void GetCompassHeading(out Int32 errorCode, out Int32 heading)
+        {
+            errorCode = -1;
+            heading = 0;
+        }
+
         public enum PositioningStatus
         {
             EPositioningInactive, /// No position
@@ -317,6 +354,7 @@ namespace MeldaNia
         private IComSensors comSensors;
         private IGeoPositionWatcher<GeoCoordinate> geoCoordinateWatcher;
         private Boolean geoCoordinateWatcherStarted;
+        private Boolean compassEnabled;
 
         public event PropertyChangedEventHandler PropertyChanged;
 

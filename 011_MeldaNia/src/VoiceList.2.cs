@@ -193,11 +193,11 @@ namespace MeldaNia
 
                 float downloadSizeMB;
                 this.comVoiceList.GetDownloadSizeMB(i, out downloadSizeMB);
-                voice.DownloadSizeMB = (double)downloadSizeMB;
+                voice.DownloadSizeMB = downloadSizeMB;
 
                 float installSizeMB;
                 this.comVoiceList.GetInstallSizeMB(i, out installSizeMB);
-                voice.InstallSizeMB = (double)installSizeMB;
+                voice.InstallSizeMB = installSizeMB;
 
                 int features;
                 // Unlike the other getters, this one takes the voice id, not the index.

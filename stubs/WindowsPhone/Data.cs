@@ -101,9 +101,18 @@ namespace System.Windows
         {
             object old = GetValue(dp);
             values[dp] = value;
-            if (!Equals(old, value) && dp.Metadata.PropertyChangedCallback != null)
+            if (Equals(old, value))
+            {
+                return;
+            }
+            if (dp.Metadata.PropertyChangedCallback != null)
             {
                 dp.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+            }
+            FrameworkElement element = this as FrameworkElement;
+            if (element != null)
+            {
+                element.WriteBack(dp.Name, value);
             }
         }
 
@@ -152,7 +161,38 @@ namespace System.Windows
         {
             bindings.RemoveAll(b => b.Key == property);
             bindings.Add(new KeyValuePair<string, Data.Binding>(property, binding));
+            ComponentModel.INotifyPropertyChanged notifying = binding.Source as ComponentModel.INotifyPropertyChanged;
+            if (notifying != null && binding.Mode != Data.BindingMode.OneTime)
+            {
+                // The source tells of its changes; the target follows.
+                notifying.PropertyChanged += (sender, e) =>
+                {
+                    if (binding.Path != null && binding.Path.Path.Split('.')[0] == e.PropertyName)
+                    {
+                        Apply(property, binding);
+                    }
+                };
+            }
             Apply(property, binding);
+        }
+
+        /// <summary>
+        /// A two-way binding writes a changed target value back to its source.
+        /// </summary>
+        internal void WriteBack(string property, object value)
+        {
+            foreach (KeyValuePair<string, Data.Binding> pair in bindings)
+            {
+                Data.Binding binding = pair.Value;
+                if (pair.Key == property && binding.Mode == Data.BindingMode.TwoWay && binding.Source != null && binding.Path != null && !binding.Path.Path.Contains("."))
+                {
+                    PropertyInfo target = binding.Source.GetType().GetProperty(binding.Path.Path);
+                    if (target != null && target.CanWrite && !Equals(target.GetValue(binding.Source), value))
+                    {
+                        target.SetValue(binding.Source, value);
+                    }
+                }
+            }
         }
 
         /// <summary>

@@ -276,5 +276,56 @@ namespace Microsoft.Xna.Framework.Audio
         {
             return Play(1, 0, 0);
         }
+
+        public SoundEffectInstance CreateInstance()
+        {
+            return new SoundEffectInstance(this);
+        }
+    }
+
+    public enum SoundState
+    {
+        Playing,
+        Paused,
+        Stopped
+    }
+
+    /// <summary>
+    /// One playing of a sound: Playing for the sound's duration, then Stopped.
+    /// </summary>
+    public class SoundEffectInstance : IDisposable
+    {
+        readonly SoundEffect effect;
+        DateTime end;
+        bool stopped = true;
+
+        internal SoundEffectInstance(SoundEffect effect)
+        {
+            this.effect = effect;
+        }
+
+        public float Volume { get; set; } = 1.0f;
+
+        public SoundState State
+        {
+            get { return stopped || DateTime.UtcNow >= end ? SoundState.Stopped : SoundState.Playing; }
+        }
+
+        public void Play()
+        {
+            effect.Play(Volume, 0, 0);
+            end = DateTime.UtcNow + effect.Duration;
+            stopped = false;
+        }
+
+        public void Stop()
+        {
+            stopped = true;
+        }
+
+        public void Dispose()
+        {
+            stopped = true;
+        }
     }
 }

@@ -57,7 +57,7 @@ namespace PhoneStandIn
     /// <summary>
     /// The user at the screen. Every action runs on the UI thread and waits for it.
     /// </summary>
-    public static class Screen
+    public static partial class Screen
     {
         /// <summary>
         /// Runs an action on the UI thread and waits; its exception is thrown here.
@@ -100,6 +100,19 @@ namespace PhoneStandIn
                 ExceptionDispatchInfo.Capture(error).Throw();
             }
             return result;
+        }
+
+        /// <summary>
+        /// Puts an element on screen as the app's root visual, raising its Loaded events.
+        /// </summary>
+        public static void Show(FrameworkElement element)
+        {
+            Run(() =>
+            {
+                Application.Current.RootVisual = element;
+                element.RaiseLoaded();
+            });
+            Idle();
         }
 
         /// <summary>
@@ -345,7 +358,7 @@ namespace PhoneStandIn
     /// The phone's hardware, as the phone host works it: the headset socket and the keys.
     /// Native driver stand-ins listen here.
     /// </summary>
-    public static class Hardware
+    public static partial class Hardware
     {
         public static bool HeadsetPlugged { get; private set; }
 

@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 
@@ -171,8 +172,6 @@ namespace System.Windows
         public object Tag { get; set; }
         public FrameworkElement Parent { get; internal set; }
         public ResourceDictionary Resources { get; set; }
-        public double Width { get; set; } = double.NaN;
-        public double Height { get; set; } = double.NaN;
         public double ActualWidth { get; set; }
         public double ActualHeight { get; set; }
         public Thickness Margin { get; set; }
@@ -190,11 +189,18 @@ namespace System.Windows
 
         public event RoutedEventHandler Loaded;
 
+        /// <summary>
+        /// Raises Loaded on the element and on everything in it, as it is put on screen.
+        /// </summary>
         internal void RaiseLoaded()
         {
             if (Loaded != null)
             {
                 Loaded(this, new RoutedEventArgs { OriginalSource = this });
+            }
+            foreach (FrameworkElement child in LogicalChildren.OfType<FrameworkElement>().ToList())
+            {
+                child.RaiseLoaded();
             }
         }
 
