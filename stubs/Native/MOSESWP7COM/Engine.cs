@@ -1,8 +1,9 @@
 // Stand-in for the native map and navigation engine MOSESWP7COM.dll: the Factory coclass and the
 // objects it creates per COMFactory.ComClassIds value. A plain engine: the map keeps its centre,
 // zoom, heading, pitch and objects, converts between geo and pixel positions by one projection,
-// renders into the bitmap it is given and pans and zooms by gestures; the other objects keep and
-// hand on what they are given. Compiled into MeldaNia, whose interfaces it implements.
+// renders into the bitmap it is given and pans and zooms by gestures; connection, debug log,
+// sensors and map sensor keep and hand on what they are given. Navigation.cs and Guidance.cs hold
+// routing, search, guidance and voices. Compiled into MeldaNia, whose interfaces it implements.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +31,13 @@ namespace MeldaNia
                 case COMFactory.ComClassIds.ComDebug: return new EngineDebug();
                 case COMFactory.ComClassIds.ComSensors: return EngineSensors.Instance;
                 case COMFactory.ComClassIds.MapSensor: return new EngineMapSensor();
-                default: throw new NotSupportedException("The engine stand-in has no " + classId);
+                case COMFactory.ComClassIds.RoutePlan: return new EngineRoutePlan();
+                case COMFactory.ComClassIds.Router: return new EngineRouter();
+                case COMFactory.ComClassIds.Finder: return new EngineFinder();
+                case COMFactory.ComClassIds.Guidance: return new EngineGuidance();
+                case COMFactory.ComClassIds.ComVoiceList: return new EngineVoiceList();
+                case COMFactory.ComClassIds.ComChinaSecurityModule: return new EngineChinaSecurityModule();
+                default: throw new ArgumentOutOfRangeException("classId");
             }
         }
     }
@@ -837,6 +844,11 @@ namespace MeldaNia
         {
             LastPosition = new[] { latitude, longitude, course, altitude, speed, horizontalAccuracy, verticalAccuracy, time, positionType };
             EngineDebug.Log(0, 0, "Position " + latitude + ", " + longitude);
+            EngineGuidance.Fix(LastPosition);
+            if (MapMatcher != null)
+            {
+                MapMatcher.MapMatchedLocationUpdated(new EngineMapMatchedLocation(LastPosition));
+            }
         }
 
         public void UpdatePositioningStatus(int positioningStatus)
