@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Text.Json;
 using System.Threading;
 using InAppAnalytics;
@@ -153,6 +156,35 @@ namespace Tests
             Assert.True(WaitFor(() => ReceivedEvents().Contains("3 counted")));
             Assert.Contains("8 optIn", ReceivedEvents());
             Assert.DoesNotContain("3 ignored", ReceivedEvents());
+        }
+
+        /// <summary>
+        /// The app run again: the phone platform and the library loaded anew, reading the
+        /// settings that the first run saved.
+        /// </summary>
+        sealed class NextRun : AssemblyLoadContext
+        {
+            public NextRun() : base(true)
+            {
+            }
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                return name.Name == "Microsoft.Phone" || name.Name == "InAppAnalytics" ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+            }
+        }
+
+        [Fact]
+        public void OptOutIsKeptForTheNextRun()
+        {
+            analytics.Start("Main");
+            Thread.Sleep(200);
+            Analytics.LoggingEnabled = false;
+            // The phone writes the settings when the app closes.
+            IsolatedStorageSettings.ApplicationSettings.Save();
+            Type nextRun = new NextRun().LoadFromAssemblyName(new AssemblyName("InAppAnalytics")).GetType("InAppAnalytics.Analytics");
+            Assert.False((bool)nextRun.GetProperty("LoggingEnabled").GetValue(null));
+            Analytics.LoggingEnabled = true;
         }
 
         [Fact]

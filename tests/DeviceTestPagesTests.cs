@@ -89,6 +89,19 @@ namespace Tests
         }
 
         [Fact]
+        public void DtmfRestoresVolumeWhenTheAppIsLeftAndResumed()
+        {
+            Screen.Tap("dtmfButton");
+            Phone.Deactivate();
+            Phone.Activate();
+            Screen.Tap("button1");
+            Screen.Tap("buttonContinue");
+            Screen.Tap("button2");
+            Screen.Tap("buttonContinue");
+            Assert.Equal(OriginalVolume, Hardware.Volume);
+        }
+
+        [Fact]
         public void DtmfCountsDistinctKeys()
         {
             Screen.Tap("dtmfButton");

@@ -110,14 +110,15 @@ namespace MapDataServer
         }
 
         /// <summary>
-        /// Serves a folder (default: the map data shipped with it) until Enter is pressed or
-        /// standard input closes.
+        /// Serves a folder (default: the map data shipped with it) on a port, with a delay in
+        /// milliseconds after each chunk, until Enter is pressed or standard input closes.
         /// </summary>
         public static void Main(string[] args)
         {
             string data = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "mapdata");
             using (MapDataServer server = new MapDataServer(data, args.Length > 1 ? int.Parse(args[1]) : 0))
             {
+                server.Throttle = TimeSpan.FromMilliseconds(args.Length > 2 ? int.Parse(args[2]) : 0);
                 Console.WriteLine("Serving " + data + " at " + server.Uri);
                 Console.ReadLine();
             }

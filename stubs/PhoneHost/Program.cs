@@ -52,7 +52,7 @@ namespace PhoneHost
             switch (words[0])
             {
                 case "tap":
-                    Screen.Tap(words[1]);
+                    Screen.Tap(string.Join(" ", words, 1, words.Length - 1));
                     break;
                 case "type":
                     Screen.Type(words[1], words.Length > 2 ? words[2] : "");
@@ -87,8 +87,14 @@ namespace PhoneHost
             return true;
         }
 
+        static int played;
+        static uint volume = Hardware.Volume;
+        static string audioOutput = Hardware.AudioOutput;
+
         /// <summary>
-        /// The page and what it shows; message boxes print themselves as they are shown.
+        /// The page and what it shows, then the sounds played since the last action and the
+        /// volume and audio output where they changed; message boxes print themselves as they are
+        /// shown.
         /// </summary>
         static void Print()
         {
@@ -98,6 +104,23 @@ namespace PhoneHost
             Screen.Idle();
             Console.WriteLine("page: " + (Phone.Frame == null || Phone.Frame.Source == null ? "(none)" : Phone.Frame.Source.OriginalString));
             Console.Write(Screen.Describe());
+            lock (Hardware.Played)
+            {
+                for (; played < Hardware.Played.Count; played++)
+                {
+                    Console.WriteLine("  played: " + Hardware.Played[played]);
+                }
+            }
+            if (Hardware.Volume != volume)
+            {
+                volume = Hardware.Volume;
+                Console.WriteLine("  volume: 0x" + volume.ToString("X8"));
+            }
+            if (Hardware.AudioOutput != audioOutput)
+            {
+                audioOutput = Hardware.AudioOutput;
+                Console.WriteLine("  audio output: " + audioOutput);
+            }
         }
     }
 }

@@ -394,6 +394,7 @@ namespace System.Windows.Controls
             }
             Stop();
             CurrentState = MediaElementState.Playing;
+            PhoneStandIn.Hardware.Play(source.OriginalString);
             System.Threading.Timer own = null;
             own = new System.Threading.Timer(_ => Dispatcher.BeginInvoke(() =>
             {
@@ -529,6 +530,12 @@ namespace System.Windows.Controls
             get { return itemsSource; }
             set
             {
+                // Replacing the items clears a list's selection.
+                ListBox list = this as ListBox;
+                if (list != null)
+                {
+                    list.SelectedIndex = -1;
+                }
                 itemsSource = value;
                 Items.Clear();
                 if (value != null)

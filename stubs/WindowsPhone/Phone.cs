@@ -137,6 +137,8 @@ namespace System.IO.IsolatedStorage
                 if (applicationSettings == null)
                 {
                     applicationSettings = Load();
+                    // The phone writes the settings when the app closes.
+                    AppDomain.CurrentDomain.ProcessExit += (sender, e) => applicationSettings.Save();
                 }
                 return applicationSettings;
             }
@@ -196,12 +198,12 @@ namespace System.IO.IsolatedStorage
                     while ((line = reader.ReadLine()) != null)
                     {
                         string[] parts = line.Split(' ');
-                        Type type = Type.GetType(parts[1]);
+                        Type type = Type.GetType(string.Join(" ", parts, 1, parts.Length - 2));
                         if (type == null)
                         {
                             continue;
                         }
-                        using (XmlReader xml = XmlReader.Create(new MemoryStream(Convert.FromBase64String(parts[2]))))
+                        using (XmlReader xml = XmlReader.Create(new StringReader(Encoding.UTF8.GetString(Convert.FromBase64String(parts[parts.Length - 1])))))
                         {
                             settings[Encoding.UTF8.GetString(Convert.FromBase64String(parts[0]))] = new DataContractSerializer(type).ReadObject(xml);
                         }

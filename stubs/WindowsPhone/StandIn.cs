@@ -494,7 +494,8 @@ namespace PhoneStandIn
         }
 
         /// <summary>
-        /// The user leaves the app (Start key): the page is left and Deactivated raised.
+        /// The user leaves the app (Start key): the page is left, its navigating event first, and
+        /// Deactivated raised.
         /// </summary>
         public static void Deactivate()
         {
@@ -503,6 +504,7 @@ namespace PhoneStandIn
                 Page page = Frame.Content as Page;
                 if (page != null)
                 {
+                    page.NavigatingFrom(new System.Windows.Navigation.NavigatingCancelEventArgs(new Uri("app://external/"), System.Windows.Navigation.NavigationMode.New));
                     page.NavigatedFrom(new System.Windows.Navigation.NavigationEventArgs(new Uri("app://external/"), null, System.Windows.Navigation.NavigationMode.New));
                 }
                 Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseDeactivated();

@@ -1,7 +1,7 @@
 // Stand-in for the native TaldavelCom.dll, the device test driver that the test pages take from
 // Application.Current.Resources["TaldavelCom"]. Headset detection: it calls the registered
-// callback, from a driver thread, when the phone host plugs or unplugs a headset
-// (PhoneStandIn.Hardware). Device management: it reads a provisioning document and keeps the
+// callback, from a driver thread, with the current state on registration and when the phone host
+// plugs or unplugs a headset (PhoneStandIn.Hardware). Device management: it reads a provisioning document and keeps the
 // access points it defines, refusing an IAP name that exists.
 using System;
 using System.Collections.Generic;
@@ -34,6 +34,7 @@ namespace TaldavelCom
         public int RegisterForHeadsetNotifications(IHeadsetCallback callback)
         {
             headsetCallback = callback;
+            OnHeadsetChanged(Hardware.HeadsetPlugged);
             return 0;
         }
 
