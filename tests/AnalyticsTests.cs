@@ -25,7 +25,9 @@ namespace Tests
             ThreadPool.SetMinThreads(16, 16);
             Server = new AnalyticsServer.AnalyticsServer();
             Environment.SetEnvironmentVariable("ANALYTICS_CONFIG_URI", Server.ConfigUri.ToString());
+            // A fresh install: no files, and no settings that another test has already read.
             IsolatedStorageFile.GetUserStoreForApplication().Remove();
+            IsolatedStorageSettings.ApplicationSettings.Clear();
         }
 
         public AnalyticsServer.AnalyticsServer Server { get; private set; }

@@ -136,6 +136,7 @@ namespace Tests
             Install(1, 2);
             WaitFor(() => Page == "/Maploader;component/Views/RegionsPage.xaml?RegionId=2&Level=1");
             Assert.Equal(2, RegionManager.Instance.OperationError);
+            Assert.False(ArchiveKept(23));
             Phone.Back();
             Assert.Equal("/Maploader;component/Views/RegionsPage.xaml", Page);
         }

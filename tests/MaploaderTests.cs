@@ -136,7 +136,7 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("MAPLOADER_SERVER", "http://127.0.0.1:9/");
             Start();
-            Assert.StartsWith("Please connect to the network via WiFi", Text("_messageArea"));
+            Assert.StartsWith("Please connect to the network via WiFi\nor move", Text("_messageArea"));
             Assert.Contains("Install (ApplicationBarIconButton) [disabled]", Screen.Describe());
             Assert.Equal("255.255.255.255", Settings.MapVersionString);
         }

@@ -76,6 +76,36 @@ namespace Tests
         }
 
         [Fact]
+        public void MoveRecordsItsTargets()
+        {
+            Screen.Run(() => map.MoveTo(new GeoCoordinate(60.4518, 22.2666), 3000, 10, 20, MapControl.Animation.Linear));
+            Assert.Equal((new GeoCoordinate(60.4518, 22.2666), 3000, 10, 20), Screen.Run(() => (map.TargetCenter, map.TargetZoomScale, map.TargetHeading, map.TargetPitch)));
+        }
+
+        [Fact]
+        public void MaxZoomScaleComesFromTheEngine()
+        {
+            WaitFor(() => map.MaxZoomScale == 50000000);
+        }
+
+        [Fact]
+        public void CompassHeadingIsHandedToTheEngine()
+        {
+            SensorsAccess sensors = RuntimeSingleton.GetInstance().Sensors;
+            int error, heading, calibration;
+            sensors.SetCompassEnabled(1);
+            Hardware.ReportCompass(123.4);
+            sensors.GetCompassHeading(out error, out heading);
+            Assert.Equal((0, 123, 123), (error, heading, EngineSensors.Instance.CompassHeading));
+            Hardware.RequestCompassCalibration();
+            sensors.GetCompassCalibrationState(out calibration);
+            Assert.Equal((1, 1), (calibration, EngineSensors.Instance.CompassCalibration));
+            sensors.SetCompassEnabled(0);
+            Hardware.ReportCompass(200);
+            Assert.Equal(123, EngineSensors.Instance.CompassHeading);
+        }
+
+        [Fact]
         public void GeoAndPixelConvertBothWays()
         {
             Point centre = Screen.Run(() => map.GeoToPixel(new GeoCoordinate(60.1699, 24.9384)));

@@ -257,6 +257,26 @@ namespace Tests
         }
 
         [Fact]
+        public void PositionsHandedInReachTheDestination()
+        {
+            SensorsAccess sensors = RuntimeSingleton.GetInstance().Sensors;
+            sensors.PositioningSimulation = false;
+            sensors.PositioningEnabled = true;
+            Hardware.ReportPosition(new GeoCoordinate(A.Latitude, A.Longitude, 0, 5, 5, 10, 90));
+            Guidance guidance = Screen.Run(() => Guidance.Instance);
+            bool reached = false;
+            Screen.Run(() =>
+            {
+                guidance.DestinationReachedEvent += (s, e) => reached = true;
+                guidance.NavigateTo(60.2, 25.0, true);
+            });
+            Hardware.ReportPosition(new GeoCoordinate(60.2, 25.0, 0, 5, 5, 10, 45));
+            Hardware.ReportPosition(new GeoCoordinate(60.201, 25.002, 0, 5, 5, 10, 45));
+            WaitFor(() => Screen.Run(() => reached));
+            sensors.PositioningEnabled = false;
+        }
+
+        [Fact]
         public void VoicesAreUpdatedInstalledAndDeleted()
         {
             VoiceList voices = Screen.Run(() => new VoiceList());

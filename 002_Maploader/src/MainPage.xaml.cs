@@ -237,7 +237,7 @@ namespace Maploader
                 return;
             }
 
-            MessageBox.Show(StringResources.wp7_maploader_connect_to_network);
+            MessageBox.Show(string.Format(StringResources.wp7_maploader_connect_to_network, "\n", versionManager.ErrorText));
         }
 
         private void ProcessVersionAndRegionRetrieval(VersionListRetrievedEventArgs e)
@@ -256,7 +256,7 @@ namespace Maploader
                 return;
             }
 
-            ShowErrorMessage(StringResources.wp7_maploader_connect_to_network);
+            ShowErrorMessage(string.Format(StringResources.wp7_maploader_connect_to_network, "\n", versionManager.ErrorText));
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace Maploader
             }
             else if (regionManager.OperationError != 0)
             {
-                ShowErrorMessage(StringResources.wp7_maploader_connect_to_network);
+                ShowErrorMessage(string.Format(StringResources.wp7_maploader_connect_to_network, "\n", regionManager.ErrorText));
             }
             else
             {

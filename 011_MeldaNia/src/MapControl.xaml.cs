@@ -843,6 +843,12 @@ namespace MeldaNia
               CenterChanged(this, dependencyPropertyChangedEventArgs);
         }
 
+        internal void NotifyOnMaxZoomScaleChanged(DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
+        {
+            if(MaxZoomScaleChanged != null)
+              MaxZoomScaleChanged(this, dependencyPropertyChangedEventArgs);
+        }
+
 
         /// <summary>
         /// Raised by the implementation object when an animation ends. Handlers receive an empty

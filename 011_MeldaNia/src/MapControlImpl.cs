@@ -346,6 +346,12 @@ namespace MeldaNia
 
         internal void MaxZoomScaleChanged(uint newMaxScale)
         {
+            //Set the private variables for internal use
+            dependencyPropertyUpdate[(int)DependencyPropertyCallback.MaxZoomScaleChanged] = DependencyPropertyUpdate.InternalUpdate;
+            mapControl.SetValue(MapControl.MaxZoomScaleProperty, (int)newMaxScale);
+            dependencyPropertyUpdate[(int)DependencyPropertyCallback.MaxZoomScaleChanged] = DependencyPropertyUpdate.ClientRequest;
+
+            mapControl.NotifyOnMaxZoomScaleChanged(dependencyPropertyChangedEventArgs[(int)DependencyPropertyCallback.MaxZoomScaleChanged]);
         }
 
         internal void CenterChanged(System.Device.Location.GeoCoordinate geoCoordinate)
@@ -381,6 +387,10 @@ namespace MeldaNia
 
         internal void MoveTo(System.Device.Location.GeoCoordinate center, int zoomScale, int heading, int pitch, MapControl.Animation animation)
         {
+            mapControl.TargetCenter = center;
+            mapControl.TargetZoomScale = zoomScale;
+            mapControl.TargetHeading = heading;
+            mapControl.TargetPitch = pitch;
             mapCOMBridgeWrapper.MoveTo(center, zoomScale, heading, pitch, animation);
         }
 

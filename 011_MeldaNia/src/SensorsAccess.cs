@@ -4,6 +4,7 @@ using System.Device;
 using System.Device.Location;
 using MeldaNia.COM;
 using MeldaNia.GpsSim;
+using Microsoft.Devices.Sensors;
 
 namespace MeldaNia
 {
@@ -107,6 +108,10 @@ namespace MeldaNia
             }
 
             PositioningSimulation = false;
+
+            compass = new Compass();
+            compass.CurrentValueChanged += CompassChanged;
+            compass.Calibrate += CompassCalibrate;
         }
 
         /// <summary>
@@ -302,16 +307,16 @@ namespace MeldaNia
             error = 0;
         }
 
-        /// <summary>
-        /// The member order sets the ints sent to the engine, so inserting a member shifts every
-        /// later value.
-        /// </summary>
         /**
          * Enables/disables the compass
          * @param enabled 0=disabled, !=0 enabled
          */
         public void SetCompassEnabled(Int32 enabled)
         {
+            if (enabled != 0)
+                compass.Start();
+            else
+                compass.Stop();
             compassEnabled = enabled != 0;
         }
 
@@ -325,24 +330,40 @@ namespace MeldaNia
         }
 
         /**
-         * Returns the compass calibration state, 0 when no calibration is needed
+         * Returns the compass calibration state, 0 when no calibration is needed, 1 once the
+         * compass has asked to be calibrated
          */
         public void GetCompassCalibrationState(out Int32 calibrationState)
         {
-            calibrationState = 0;
+            calibrationState = compassCalibrationState;
         }
 
         /**
          * Returns the compass heading in degrees
-         * @param errorCode 0 if the heading is known; -1, as for an unknown last position, while
-         * no compass reading has been handed on
+         * @param errorCode 0 if the heading is known; -1, as for an unknown last position, before
+         * the compass's first reading
          */
         public void GetCompassHeading(out Int32 errorCode, out Int32 heading)
         {
-            errorCode = -1;
-            heading = 0;
+            errorCode = compass.IsDataValid ? 0 : -1;
+            heading = compass.IsDataValid ? (Int32)Math.Round(compass.CurrentValue.TrueHeading) : 0;
         }
 
+        void CompassChanged(object sender, SensorReadingEventArgs<CompassReading> e)
+        {
+            comSensors.UpdateCompassHeading((Int32)Math.Round(e.SensorReading.TrueHeading));
+        }
+
+        void CompassCalibrate(object sender, CalibrationEventArgs e)
+        {
+            compassCalibrationState = 1;
+            comSensors.UpdateCompassCalibrationState(compassCalibrationState);
+        }
+
+        /// <summary>
+        /// The member order sets the ints sent to the engine, so inserting a member shifts every
+        /// later value.
+        /// </summary>
         public enum PositioningStatus
         {
             EPositioningInactive, /// No position
@@ -355,6 +376,8 @@ namespace MeldaNia
         private IGeoPositionWatcher<GeoCoordinate> geoCoordinateWatcher;
         private Boolean geoCoordinateWatcherStarted;
         private Boolean compassEnabled;
+        private Int32 compassCalibrationState;
+        private Compass compass;
 
         public event PropertyChangedEventHandler PropertyChanged;
 

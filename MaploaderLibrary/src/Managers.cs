@@ -97,7 +97,7 @@ namespace MaploaderLibrary
         /// The newest version on the server, once the list is loaded.
         /// </summary>
         public string LatestVersion { get; private set; }
-        public string ReleaseDate { get; private set; }
+        public string ErrorText { get; private set; }
 
         public event EventHandler<VersionListRetrievedEventArgs> VersionListRetrieved;
 
@@ -111,12 +111,12 @@ namespace MaploaderLibrary
                 {
                     XElement newest = (await MapServer.GetXmlAsync("versions.xml")).Elements("version").OrderByDescending(v => Version.Parse((string)v.Attribute("id"))).First();
                     LatestVersion = (string)newest.Attribute("id");
-                    ReleaseDate = (string)newest.Attribute("date");
                 }
                 catch (Exception e)
                 {
                     Tracer.TraceError(e.Message);
                     error = ErrorCodes.Network;
+                    ErrorText = e.Message;
                 }
                 MapServer.Raise(context, () =>
                 {
@@ -354,6 +354,7 @@ namespace MaploaderLibrary
                 }
                 catch (FileNotFoundException e)
                 {
+                    store.DeleteFile(archive);
                     Fail(ErrorCodes.NotFound, e.Message);
                 }
                 catch (Exception e)

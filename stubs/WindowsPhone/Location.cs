@@ -628,10 +628,106 @@ namespace System.Windows.Input
     }
 }
 
+namespace Microsoft.Devices.Sensors
+{
+    public class CompassReading
+    {
+        public double TrueHeading { get; internal set; }
+    }
+
+    public class SensorReadingEventArgs<T> : EventArgs
+    {
+        public T SensorReading { get; internal set; }
+    }
+
+    public class CalibrationEventArgs : EventArgs
+    {
+    }
+
+    /// <summary>
+    /// The phone's compass: started, it reads each heading the phone host gives
+    /// (PhoneStandIn.Hardware.ReportCompass) and raises Calibrate when the host says it needs
+    /// calibrating (Hardware.RequestCompassCalibration).
+    /// </summary>
+    public class Compass
+    {
+        bool started;
+
+        public Compass()
+        {
+            Hardware.CompassReported += OnHeading;
+            Hardware.CompassCalibrationRequested += OnCalibration;
+        }
+
+        public bool IsDataValid { get; private set; }
+        public CompassReading CurrentValue { get; private set; }
+
+        public event EventHandler<SensorReadingEventArgs<CompassReading>> CurrentValueChanged;
+        public event EventHandler<CalibrationEventArgs> Calibrate;
+
+        public void Start()
+        {
+            started = true;
+        }
+
+        public void Stop()
+        {
+            started = false;
+        }
+
+        void OnHeading(double trueHeading)
+        {
+            if (!started)
+            {
+                return;
+            }
+            CurrentValue = new CompassReading { TrueHeading = trueHeading };
+            IsDataValid = true;
+            if (CurrentValueChanged != null)
+            {
+                CurrentValueChanged(this, new SensorReadingEventArgs<CompassReading> { SensorReading = CurrentValue });
+            }
+        }
+
+        void OnCalibration()
+        {
+            if (started && Calibrate != null)
+            {
+                Calibrate(this, new CalibrationEventArgs());
+            }
+        }
+    }
+}
+
 namespace PhoneStandIn
 {
     public static partial class Hardware
     {
+        public static event Action<double> CompassReported;
+        public static event Action CompassCalibrationRequested;
+
+        /// <summary>
+        /// A heading from the phone's compass, in degrees from true north.
+        /// </summary>
+        public static void ReportCompass(double trueHeading)
+        {
+            if (CompassReported != null)
+            {
+                CompassReported(trueHeading);
+            }
+        }
+
+        /// <summary>
+        /// The phone's compass needs calibrating.
+        /// </summary>
+        public static void RequestCompassCalibration()
+        {
+            if (CompassCalibrationRequested != null)
+            {
+                CompassCalibrationRequested();
+            }
+        }
+
         /// <summary>
         /// The phone's network connection.
         /// </summary>

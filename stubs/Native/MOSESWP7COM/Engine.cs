@@ -131,9 +131,17 @@ namespace MeldaNia
 
         internal int Renders { get; private set; }
 
+        /// <summary>
+        /// Takes the observer, and tells it the maximum zoom scale on the runtime's next tick.
+        /// </summary>
         public void SetObserver(IMapObserver observer)
         {
             this.observer = observer;
+            EngineRuntime.Every(() =>
+            {
+                this.observer?.MaxZoomScaleChanged(MaxZoomScale);
+                return false;
+            });
         }
 
         public void SetBitmapRenderBuffer(IntPtr renderBuffer, int width, int height)

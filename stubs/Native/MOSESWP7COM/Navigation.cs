@@ -185,15 +185,16 @@ namespace MeldaNia
         /// </summary>
         internal double Along(double[] position)
         {
-            double best = double.MaxValue, along = 0;
-            for (double d = 0; d <= Length; d += Math.Max(1, Length / 1000))
+            double best = double.MaxValue, along = 0, step = Math.Max(1, Length / 1000);
+            // The last step samples the route's end.
+            for (double d = 0; d < Length + step; d += step)
             {
                 int leg;
-                double gap = Distance(At(d, out leg), position);
+                double gap = Distance(At(Math.Min(d, Length), out leg), position);
                 if (gap < best)
                 {
                     best = gap;
-                    along = d;
+                    along = Math.Min(d, Length);
                 }
             }
             return along;
@@ -235,9 +236,18 @@ namespace MeldaNia
             right = Points.Max(p => p[1]);
         }
 
+        /// <summary>
+        /// The points the map draws: every 10 m along the legs, and the last stopover.
+        /// </summary>
         public IEnumerator<KeyValuePair<double, double>> GetEnumerator()
         {
-            return Points.Select(p => new KeyValuePair<double, double>(p[0], p[1])).GetEnumerator();
+            int leg;
+            for (double d = 0; d < Length; d += 10)
+            {
+                double[] point = At(d, out leg);
+                yield return new KeyValuePair<double, double>(point[0], point[1]);
+            }
+            yield return new KeyValuePair<double, double>(Points[Points.Count - 1][0], Points[Points.Count - 1][1]);
         }
 
         IEnumerator IEnumerable.GetEnumerator()
