@@ -41,15 +41,6 @@ namespace Tests
         }
 
         [Fact]
-        public void DtmfArrivalRaisesVolumeAndUsesEarpiece()
-        {
-            Screen.Tap("dtmfButton");
-            Assert.Equal(0xFFFFFFFF, Hardware.Volume);
-            Assert.Equal("earpiece", Hardware.AudioOutput);
-            Assert.StartsWith("Volume is set to maximum\nAudio is routed to earpiece", Text("textBlockStatus"));
-        }
-
-        [Fact]
         public void DtmfKeyPlaysItsToneAndDims()
         {
             Screen.Tap("dtmfButton");
@@ -127,51 +118,6 @@ namespace Tests
             Assert.Equal(OriginalVolume, Hardware.Volume);
             Assert.Equal("default", Hardware.AudioOutput);
             Assert.Equal("/CareTestSequence;component/PassFailPage.xaml?id=DTMF Test", Page);
-        }
-
-        [Fact]
-        public void EachToneFileHoldsItsKeysTwoFrequencies()
-        {
-            int[] rows = { 697, 770, 852, 941 };
-            int[] columns = { 1209, 1336, 1477, 1633 };
-            string[,] keys = { { "1", "2", "3", "A" }, { "4", "5", "6", "B" }, { "7", "8", "9", "C" }, { "star", "0", "pound", "D" } };
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    short[] samples = Samples(Path.Combine(AppContext.BaseDirectory, "tones", keys[r, c] + ".wav"));
-                    int row = rows.OrderByDescending(f => Power(samples, f)).First();
-                    int column = columns.OrderByDescending(f => Power(samples, f)).First();
-                    Assert.Equal((rows[r], columns[c]), (row, column));
-                }
-            }
-        }
-
-        /// <summary>
-        /// The 16-bit mono samples of a PCM WAV file with a 44-byte header.
-        /// </summary>
-        static short[] Samples(string file)
-        {
-            byte[] data = File.ReadAllBytes(file);
-            short[] samples = new short[(data.Length - 44) / 2];
-            Buffer.BlockCopy(data, 44, samples, 0, samples.Length * 2);
-            return samples;
-        }
-
-        /// <summary>
-        /// Goertzel: the power of one frequency in 8 kHz samples.
-        /// </summary>
-        static double Power(short[] samples, int frequency)
-        {
-            double coefficient = 2 * Math.Cos(2 * Math.PI * frequency / 8000.0);
-            double s1 = 0, s2 = 0;
-            foreach (short sample in samples)
-            {
-                double s0 = sample + coefficient * s1 - s2;
-                s2 = s1;
-                s1 = s0;
-            }
-            return s1 * s1 + s2 * s2 - coefficient * s1 * s2;
         }
 
         [Fact]

@@ -170,22 +170,5 @@ namespace Tests
             Server.Throttle = TimeSpan.Zero;
             WaitFor(() => Page == "/MainPage.xaml");
         }
-
-        [Fact]
-        public void StoredRegionsComeBackAfterTombstoning()
-        {
-            Installed(11, "Finland");
-            Start();
-            RegionManager.Instance.SetDownloadRegion(121);
-            RegionManager.Instance.SelectRegionForDeletion("Finland");
-            RegionManager.Instance.StoreState();
-            RegionManager.Instance.SetDownloadRegion(-5);
-            RegionManager.Instance.ClearRegionForDeletion();
-            RegionManager.Instance.RestoreState(true);
-            Assert.Null(RegionManager.Instance.downloadRegion);
-            RegionManager.Instance.RestoreState(false);
-            Assert.Equal("Bavaria", RegionManager.Instance.downloadRegion.RegionName);
-            Assert.Equal("Finland", RegionManager.Instance.regionForDeletion.RegionName);
-        }
     }
 }

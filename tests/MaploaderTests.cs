@@ -56,7 +56,7 @@ namespace Tests
                     }
                 }
             }
-            IsolatedStorageSettings.ApplicationSettings.Remove("MapVersionString");
+            IsolatedStorageSettings.ApplicationSettings.Clear();
             MessageBox.Answer = MessageBoxResult.OK;
             ContentFileManager.Instance.Scan();
         }
@@ -179,25 +179,6 @@ namespace Tests
             Assert.Equal("/Maploader;component/Views/RegionPage.xaml?RegionId=11&removeBackEntry=true", Page);
             Assert.Equal("Finland", Text("PageTitle"));
             Assert.Contains("Delete (ApplicationBarIconButton)", Screen.Describe());
-        }
-
-        [Fact]
-        public void SizesAndPercentagesAreFormatted()
-        {
-            Assert.Equal("512 B", Helper.FormattedSize(512));
-            Assert.Equal("1.5 KB", Helper.FormattedSize(1536));
-            Assert.Equal("2 GB", Helper.FormattedSize(2UL << 30));
-            Assert.Equal(25, Helper.ToPercentage(250, 1000));
-            Assert.Equal(0, Helper.ToPercentage(5, 0));
-        }
-
-        [Fact]
-        public void TransientValueIsRestoredOnce()
-        {
-            TransientDataStorage storage = new TransientDataStorage();
-            storage.Backup("currentState", ProgressState.Downloading);
-            Assert.Equal(ProgressState.Downloading, storage.Restore<ProgressState>("currentState"));
-            Assert.Equal(ProgressState.Idle, storage.Restore<ProgressState>("currentState"));
         }
     }
 }

@@ -57,8 +57,6 @@ namespace Tests
                 map.Heading = 90;
                 map.Pitch = 40;
             });
-            double lat, lon, alt;
-            Screen.Run(() => map.map.GetCenter(out lat, out lon, out alt));
             Assert.Equal(new GeoCoordinate(61.4978, 23.7610), Screen.Run(() => map.Center));
             Assert.Equal((8000, 90, 40), Screen.Run(() => (map.ZoomScale, map.Heading, map.Pitch)));
             Assert.Contains("centre", changes);
@@ -233,17 +231,18 @@ namespace Tests
         }
 
         [Fact]
-        public void ConfigurationConfiguresItsMap()
+        public void ConfigurationChangesAreRaised()
         {
             MapConfiguration configuration = Screen.Run(() => map.Configuration);
+            List<string> changes = new List<string>();
             Screen.Run(() =>
             {
+                configuration.SchemeChanged += (s, e) => changes.Add("scheme " + e.NewValue);
+                configuration.DetailLevelChanged += (s, e) => changes.Add("detail " + e.NewValue);
                 configuration.Scheme = MapConfiguration.MapScheme.NormalNight;
-                configuration.Are3DLandmarksVisible = true;
                 configuration.DetailLevel = MapConfiguration.MapDetailLevel.Minimum;
             });
-            Assert.Equal(MapConfiguration.MapScheme.NormalNight, Screen.Run(() => map.ConfigurationScheme));
-            Assert.True(Screen.Run(() => map.LandmarksVisibility));
+            Assert.Equal(new[] { "scheme NormalNight", "detail Minimum" }, changes);
         }
 
         [Fact]

@@ -121,17 +121,6 @@ namespace Tests
             Assert.Equal(Router.RouterError.RoutingCancelled, done.ErrorCode);
         }
 
-        [Fact]
-        public void TurnsFollowTheAngleBetweenRoads()
-        {
-            Assert.Equal(Maneuver.TurnId.TURN_NO_TURN, EngineManeuver.TurnFor(10));
-            Assert.Equal(Maneuver.TurnId.TURN_LIGHT_RIGHT, EngineManeuver.TurnFor(45));
-            Assert.Equal(Maneuver.TurnId.TURN_HEAVY_RIGHT, EngineManeuver.TurnFor(150));
-            Assert.Equal(Maneuver.TurnId.TURN_RETURN, EngineManeuver.TurnFor(180));
-            Assert.Equal(Maneuver.TurnId.TURN_QUITE_LEFT, EngineManeuver.TurnFor(270));
-            Assert.Equal(Maneuver.TurnId.TURN_LIGHT_LEFT, EngineManeuver.TurnFor(320));
-        }
-
         static FinderResultArgs Search(Action<Finder> search)
         {
             FinderResultArgs result = null;

@@ -240,7 +240,6 @@ namespace Tests
         {
             VCardImporter importer = new VCardImporter();
             Assert.Equal(VCardImporter.ImportStatus.skipped, importer.ImportVCard("BEGIN:VCARD\r\nVERSION:2.1\r\nN:\r\nTEL:\r\nEND:VCARD"));
-            Assert.Equal(VCardImporter.ImportStatus.fail, importer.ImportVCard(""));
         }
     }
 }

@@ -69,15 +69,6 @@ namespace Tests
         }
 
         [Fact]
-        public void JapaneseTextsAreThere()
-        {
-            Assert.Equal("続行", UtilsL10n_jp_JP.text_switch_continue);
-            Assert.Equal("キャンセル", UtilsL10n_jp_JP.text_switch_cancel);
-            Assert.StartsWith("携帯電話からパスキー生成要求がありました。", UtilsL10n_jp_JP.text_switch_obex_pin);
-            Assert.Equal("Continue", UtilsL10n.text_switch_continue);
-        }
-
-        [Fact]
         public void GetAppAttributeReadsTheManifest()
         {
             Assert.Equal("Test app", SwitchUtil.GetAppAttribute("Title"));

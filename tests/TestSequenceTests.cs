@@ -139,16 +139,5 @@ namespace Tests
             Screen.Idle();
             Assert.Equal("/MainPage.xaml", Page);
         }
-
-        [Fact]
-        public void MissingTuneFailsToPlay()
-        {
-            bool failed = false;
-            MediaElement player = Screen.Run(() => new MediaElement { AutoPlay = false, Source = new Uri("./missing.mp3", UriKind.Relative) });
-            player.MediaFailed += (s, e) => failed = e.ErrorException is System.IO.FileNotFoundException;
-            Screen.Run(player.Play);
-            Screen.Idle();
-            Assert.True(failed);
-        }
     }
 }

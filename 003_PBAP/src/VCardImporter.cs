@@ -127,6 +127,11 @@ namespace PBAP
             ImportStatus status = ImportStatus.fail;
             
             System.Text.Encoder enc = System.Text.Encoding.UTF8.GetEncoder();
+            // Four bytes per UTF-16 code unit covers the largest UTF-8 output, assuming the
+            // pre-parser does not lengthen the string.
+            int bufferSize = vCardString.Length * 4;
+            byte[] bufferData = new byte[bufferSize];
+
             string originalString = vCardString;
             try
             {
@@ -137,10 +142,7 @@ namespace PBAP
                 // If pre-parsing throws, the unmodified card is imported instead.
                 vCardString = originalString;
             }
-            // Sized after pre-parsing, which adds a line end: four bytes per UTF-16 code unit
-            // cover the largest UTF-8 output.
-            int bufferSize = vCardString.Length * 4;
-            byte[] bufferData = new byte[bufferSize];
+            
 
             uint cchEncoded = (uint)enc.GetBytes(vCardString.ToArray(), 0, vCardString.Length, bufferData, 0, false);
             if (cchEncoded != 0 && cchEncoded <= bufferSize)

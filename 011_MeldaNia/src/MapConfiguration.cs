@@ -281,21 +281,16 @@ namespace MeldaNia
         public virtual event DependencyPropertyChangedEventHandler SchemeChanged;
 
         /// <summary>
-        /// Set by the map that this configuration belongs to, before any change handler runs.
+        /// Must be set before DetailLevel or AnimationLevel change from their stored values, since
+        /// their change handlers call it without a null check.
         /// </summary>
         private MapCOMBridgeWrapper mapCOMBridge;
 
         /// <summary>
-        /// The configuration of one map.
-        /// </summary>
-        internal MapConfiguration(MapCOMBridgeWrapper mapCOMBridge)
-        {
-            this.mapCOMBridge = mapCOMBridge;
-        }
-
-        /// <summary>
         /// Pushes the new detail level to the native bridge before raising DetailLevelChanged, so
-        /// handlers already see the bridge updated.
+        /// handlers already see the bridge updated. mapCOMBridge is not assigned in this class
+        /// part; if it is still null when DetailLevel changes, this throws and the event is not
+        /// raised.
         /// </summary>
         private void OnDetailLevelChanged(DependencyPropertyChangedEventArgs e)
         {
@@ -304,63 +299,13 @@ namespace MeldaNia
         }
         /// <summary>
         /// Same order as detail level: the bridge gets the new animation level first, then
-        /// AnimationLevelChanged is raised.
+        /// AnimationLevelChanged is raised. A null mapCOMBridge throws here before any handler
+        /// runs.
         /// </summary>
         private void OnAnimationLevelChanged(DependencyPropertyChangedEventArgs e)
         {
             mapCOMBridge.SetAnimationLevel(e.NewValue);
             AnimationLevelChanged?.Invoke(this, e);
-        }
-
-        /// <summary>
-        /// The engine has no switch for pedestrian features; the change is only raised.
-        /// </summary>
-        private void OnPedestrianFeatureVisibilityChanged(DependencyPropertyChangedEventArgs e)
-        {
-            PedestrianFeatureVisibilityChanged?.Invoke(this, e);
-        }
-
-        /// <summary>
-        /// Shows or hides every POI category on the map, then raises CategoriesVisibilityChanged.
-        /// </summary>
-        private void OnCategoriesVisibilityChanged(DependencyPropertyChangedEventArgs e)
-        {
-            mapCOMBridge.map().ShowPoiCategory((uint)PoiCategory.All, (bool)e.NewValue);
-            CategoriesVisibilityChanged?.Invoke(this, e);
-        }
-
-        /// <summary>
-        /// The engine has no switch for traffic events; the change is only raised.
-        /// </summary>
-        private void OnTrafficEventsVisibilityChanged(DependencyPropertyChangedEventArgs e)
-        {
-            TrafficEventsVisibilityChanged?.Invoke(this, e);
-        }
-
-        /// <summary>
-        /// The engine has no switch for safety spots; the change is only raised.
-        /// </summary>
-        private void OnSafetySpotsVisibilityChanged(DependencyPropertyChangedEventArgs e)
-        {
-            SafetySpotsVisibilityChanged?.Invoke(this, e);
-        }
-
-        /// <summary>
-        /// Shows or hides the 3D landmarks on the map, then raises ThreeDLandmarksVisibilityChanged.
-        /// </summary>
-        private void On3DLandmarksVisibilityChanged(DependencyPropertyChangedEventArgs e)
-        {
-            mapCOMBridge.map().SetLandmarksVisibility((bool)e.NewValue);
-            ThreeDLandmarksVisibilityChanged?.Invoke(this, e);
-        }
-
-        /// <summary>
-        /// Gives the map the new scheme, then raises SchemeChanged.
-        /// </summary>
-        private void OnSchemeChanged(DependencyPropertyChangedEventArgs e)
-        {
-            mapCOMBridge.map().SetConfigurationScheme((uint)(MapScheme)e.NewValue);
-            SchemeChanged?.Invoke(this, e);
         }
     }
 }

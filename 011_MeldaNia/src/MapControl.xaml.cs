@@ -54,11 +54,6 @@ namespace MeldaNia
 
         #region Events
         public event System.EventHandler<System.EventArgs> AnimationDoneEvent;
-
-        /// <summary>
-        /// The configuration of this map: detail, animation, features shown and scheme.
-        /// </summary>
-        public MapConfiguration Configuration { get; internal set; }
         #endregion
 
         #region DependencyProperty implementation
@@ -516,6 +511,11 @@ namespace MeldaNia
                 map.SetTransformCenter((int)value.X, (int)value.Y);
             }
         }
+
+        /// <summary>
+        /// The configuration of this map: detail, animation, features shown and scheme.
+        /// </summary>
+        public MapConfiguration Configuration { get; internal set; }
         #endregion
 
 

@@ -63,11 +63,6 @@ namespace System.Windows.Controls
         public FontFamily FontFamily { get; set; }
         public FontWeight FontWeight { get; set; }
         public bool IsEnabled { get; set; } = true;
-
-        public bool Focus()
-        {
-            return true;
-        }
     }
 
     [ContentProperty("Content")]

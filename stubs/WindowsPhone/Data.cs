@@ -49,8 +49,6 @@ namespace System.Windows
     /// </summary>
     public class DependencyProperty
     {
-        public static readonly object UnsetValue = new object();
-
         DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
         {
             Name = name;
@@ -76,11 +74,6 @@ namespace System.Windows
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
             return new DependencyProperty(name, propertyType, ownerType, typeMetadata);
-        }
-
-        public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
-        {
-            return new DependencyProperty(name, propertyType, ownerType, defaultMetadata);
         }
     }
 
@@ -114,11 +107,6 @@ namespace System.Windows
             {
                 element.WriteBack(dp.Name, value);
             }
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            values.Remove(dp);
         }
     }
 
@@ -216,7 +204,7 @@ namespace System.Windows
 
         void Apply(string property, Data.Binding binding)
         {
-            object source = binding.Source ?? (binding.ElementName != null ? FindName(binding.ElementName) : DataContext);
+            object source = binding.Source ?? DataContext;
             if (source == null)
             {
                 return;
@@ -234,10 +222,6 @@ namespace System.Windows
             if (target == null)
             {
                 return;
-            }
-            if (binding.Converter != null)
-            {
-                value = binding.Converter.Convert(value, target.PropertyType, binding.ConverterParameter, CultureInfo.CurrentCulture);
             }
             if (value != null && !target.PropertyType.IsInstanceOfType(value) && target.PropertyType == typeof(string))
             {
@@ -267,8 +251,7 @@ namespace System.Windows.Data
     }
 
     /// <summary>
-    /// Reads a property path from a source: the binding's Source, a named element, or the
-    /// target's data context.
+    /// Reads a property path from a source: the binding's Source, or the target's data context.
     /// </summary>
     public class Binding
     {
@@ -283,9 +266,6 @@ namespace System.Windows.Data
 
         public PropertyPath Path { get; set; }
         public object Source { get; set; }
-        public string ElementName { get; set; }
         public BindingMode Mode { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
     }
 }

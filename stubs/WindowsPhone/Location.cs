@@ -174,7 +174,6 @@ namespace System.Device.Location
 
         public GeoPosition<GeoCoordinate> Position { get; private set; }
         public GeoPositionStatus Status { get; private set; }
-        public double MovementThreshold { get; set; }
 
         public event EventHandler<GeoPositionChangedEventArgs<GeoCoordinate>> PositionChanged;
         public event EventHandler<GeoPositionStatusChangedEventArgs> StatusChanged;
@@ -452,14 +451,6 @@ namespace System.Windows
             if (SizeChanged != null)
             {
                 SizeChanged(this, new SizeChangedEventArgs(new Size(ActualWidth, ActualHeight)));
-            }
-        }
-
-        internal void RaiseUnloaded()
-        {
-            if (Unloaded != null)
-            {
-                Unloaded(this, new RoutedEventArgs { OriginalSource = this });
             }
         }
 

@@ -274,10 +274,6 @@ namespace System.Windows
         public Interop.Settings Settings { get; } = new Interop.Settings();
     }
 
-    public class StartupEventArgs : EventArgs
-    {
-    }
-
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
         public ApplicationUnhandledExceptionEventArgs(Exception e)
@@ -300,13 +296,10 @@ namespace System.Windows
         {
             current = this;
             Host = new SilverlightHost();
-            // The phone's theme (dark, blue accent), which it puts in every app's resources.
+            // The phone's theme (dark), which it puts in every app's resources.
             Resources["PhoneBackgroundColor"] = Media.Colors.Black;
-            Resources["PhoneForegroundColor"] = Media.Colors.White;
-            Resources["PhoneAccentColor"] = Media.Color.FromArgb(255, 0x1B, 0xA1, 0xE2);
             Resources["PhoneBackgroundBrush"] = new Media.SolidColorBrush(Media.Colors.Black);
             Resources["PhoneForegroundBrush"] = new Media.SolidColorBrush(Media.Colors.White);
-            Resources["PhoneAccentBrush"] = new Media.SolidColorBrush((Media.Color)Resources["PhoneAccentColor"]);
             Resources["PhoneLightThemeVisibility"] = Visibility.Collapsed;
             Resources["PhoneFontSizeNormal"] = 20.0;
             Resources["PhoneFontSizeMediumLarge"] = 25.333;
@@ -322,7 +315,6 @@ namespace System.Windows
         public UIElement RootVisual { get; set; }
         public System.Collections.IList ApplicationLifetimeObjects { get; } = new List<object>();
 
-        public event EventHandler<StartupEventArgs> Startup;
         public event EventHandler Exit;
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 

@@ -112,7 +112,6 @@ namespace MeldaNia
         const uint MaxZoomScale = 50000000;
         static readonly uint[] SchemeColours = { 0xFFE8E0C8, 0xFFD0D0D0, 0xFF202838, 0xFF303030 };
         readonly List<EngineMapObject> objects = new List<EngineMapObject>();
-        readonly HashSet<uint> poiCategories = new HashSet<uint>();
         readonly EngineGesture gesture;
         IMapObserver observer;
         double latitude = 52.530104, longitude = 13.385269, altitude;
@@ -122,14 +121,11 @@ namespace MeldaNia
         IntPtr buffer;
         int width, height;
         Func<bool> animation;
-        object guidance;
 
         public EngineMap()
         {
             gesture = new EngineGesture(this);
         }
-
-        internal int Renders { get; private set; }
 
         /// <summary>
         /// Takes the observer, and tells it the maximum zoom scale on the runtime's next tick.
@@ -342,7 +338,6 @@ namespace MeldaNia
                 }
             }
             Marshal.Copy(pixels, 0, buffer, pixels.Length);
-            Renders++;
             observer?.MapDrawn();
         }
 
@@ -437,20 +432,11 @@ namespace MeldaNia
 
         public void ShowPoiCategory(uint category, bool visible)
         {
-            if (visible)
-            {
-                poiCategories.Add(category);
-            }
-            else
-            {
-                poiCategories.Remove(category);
-            }
             Invalidate();
         }
 
         public void ShowGuidance(IGuidance guidance)
         {
-            this.guidance = guidance;
             Invalidate();
         }
 
@@ -610,13 +596,6 @@ namespace MeldaNia
     internal class EngineMapIcon : EngineMapObject, IMapIcon
     {
         double latitude, longitude;
-        byte[] data = new byte[0];
-
-        internal uint Category { get; private set; }
-        internal int AnchorX { get; private set; }
-        internal int AnchorY { get; private set; }
-        internal uint Width { get; private set; }
-        internal uint Height { get; private set; }
 
         internal override int Colour
         {
@@ -635,13 +614,10 @@ namespace MeldaNia
 
         public void setData(IntPtr data, uint size)
         {
-            this.data = new byte[size];
-            Marshal.Copy(data, this.data, 0, (int)size);
         }
 
         public void setCategory(uint category)
         {
-            Category = category;
         }
 
         public void setLocation(double latitude, double longitude)
@@ -658,14 +634,10 @@ namespace MeldaNia
 
         public void setAnchorPoint(int x, int y)
         {
-            AnchorX = x;
-            AnchorY = y;
         }
 
         public void setSize(uint width, uint height)
         {
-            Width = width;
-            Height = height;
         }
     }
 
@@ -825,22 +797,19 @@ namespace MeldaNia
     }
 
     /// <summary>
-    /// The positions, status and compass readings the app hands the engine.
+    /// The positions and compass readings the app hands the engine.
     /// </summary>
     internal class EngineSensors : IComSensors
     {
         internal static readonly EngineSensors Instance = new EngineSensors();
-        IComSensorsObserver observer;
 
         internal IComMapMatcherObserver MapMatcher { get; private set; }
         internal double[] LastPosition { get; private set; }
-        internal int PositioningStatus { get; private set; }
         internal int CompassHeading { get; private set; }
         internal int CompassCalibration { get; private set; }
 
         public void RegisterComSensorsObserver(IComSensorsObserver observer)
         {
-            this.observer = observer;
         }
 
         public void RegisterComMapMatcherObserver(IComMapMatcherObserver aObserver)
@@ -861,7 +830,6 @@ namespace MeldaNia
 
         public void UpdatePositioningStatus(int positioningStatus)
         {
-            PositioningStatus = positioningStatus;
         }
 
         public void UpdateCompassHeading(int heading)
@@ -883,7 +851,6 @@ namespace MeldaNia
         bool enabled;
 
         internal uint ConnectionType { get; private set; } = uint.MaxValue;
-        internal int Cleared { get; private set; }
 
         public bool isEnabled()
         {
@@ -897,7 +864,6 @@ namespace MeldaNia
 
         public void clearLocalData()
         {
-            Cleared++;
         }
 
         public void setConnectionType(uint type)

@@ -1,6 +1,7 @@
 // Stand-in for the native securerouter.dll, the China security module: the coclass
-// COMSecurityModule. It shifts WGS84 positions inside China to the offset grid that Chinese map
-// data uses (the published GCJ-02 approximation) and computes routes between shifted positions.
+// COMSecurityModule. It shifts WGS84 positions inside China by a plain offset of its own (a few
+// hundred metres computed from the position; not the real offset grid of Chinese map data) and
+// computes routes between shifted positions.
 // Compiled into MeldaNia, whose interface it implements.
 using System;
 using System.Globalization;
@@ -16,35 +17,21 @@ namespace MeldaNia
     /// </summary>
     public class COMSecurityModule : ICOMSecurityModule
     {
-        const double A = 6378245.0;
-        const double EE = 0.00669342162296594323;
-
         /// <summary>
-        /// A position outside China is not shifted (rv 1).
+        /// A position inside China's bounding box is moved north and east by a few hundred
+        /// metres that vary with the position; one outside is not shifted (rv 1).
         /// </summary>
         public void AdjustPos(double lat, double lon, double alt, uint time, out double adjustedLat, out double adjustedLon, out int rv)
         {
             adjustedLat = lat;
             adjustedLon = lon;
-            if (lon < 72.004 || lon > 137.8347 || lat < 0.8293 || lat > 55.8271)
+            if (lon < 73 || lon > 135 || lat < 18 || lat > 54)
             {
                 rv = 1;
                 return;
             }
-            double x = lon - 105.0, y = lat - 35.0;
-            double dLat = -100.0 + 2.0 * x + 3.0 * y + 0.2 * y * y + 0.1 * x * y + 0.2 * Math.Sqrt(Math.Abs(x))
-                + (20.0 * Math.Sin(6.0 * x * Math.PI) + 20.0 * Math.Sin(2.0 * x * Math.PI)) * 2.0 / 3.0
-                + (20.0 * Math.Sin(y * Math.PI) + 40.0 * Math.Sin(y / 3.0 * Math.PI)) * 2.0 / 3.0
-                + (160.0 * Math.Sin(y / 12.0 * Math.PI) + 320 * Math.Sin(y * Math.PI / 30.0)) * 2.0 / 3.0;
-            double dLon = 300.0 + x + 2.0 * y + 0.1 * x * x + 0.1 * x * y + 0.1 * Math.Sqrt(Math.Abs(x))
-                + (20.0 * Math.Sin(6.0 * x * Math.PI) + 20.0 * Math.Sin(2.0 * x * Math.PI)) * 2.0 / 3.0
-                + (20.0 * Math.Sin(x * Math.PI) + 40.0 * Math.Sin(x / 3.0 * Math.PI)) * 2.0 / 3.0
-                + (150.0 * Math.Sin(x / 12.0 * Math.PI) + 300.0 * Math.Sin(x / 30.0 * Math.PI)) * 2.0 / 3.0;
-            double radLat = lat / 180.0 * Math.PI;
-            double magic = 1 - EE * Math.Sin(radLat) * Math.Sin(radLat);
-            double sqrtMagic = Math.Sqrt(magic);
-            adjustedLat = lat + dLat * 180.0 / (A * (1 - EE) / (magic * sqrtMagic) * Math.PI);
-            adjustedLon = lon + dLon * 180.0 / (A / sqrtMagic * Math.Cos(radLat) * Math.PI);
+            adjustedLat = lat + 0.001 * (1 + Math.Sin(lon * Math.PI / 180));
+            adjustedLon = lon + 0.002 * (1 + Math.Cos(lat * Math.PI / 180));
             rv = 0;
         }
 
