@@ -650,7 +650,11 @@ namespace Microsoft.Devices.Sensors
             Hardware.CompassCalibrationRequested += OnCalibration;
         }
 
-        public bool IsDataValid { get; private set; }
+        public bool IsDataValid
+        {
+            get { return CurrentValue != null; }
+        }
+
         public CompassReading CurrentValue { get; private set; }
 
         public event EventHandler<SensorReadingEventArgs<CompassReading>> CurrentValueChanged;
@@ -673,7 +677,6 @@ namespace Microsoft.Devices.Sensors
                 return;
             }
             CurrentValue = new CompassReading { TrueHeading = trueHeading };
-            IsDataValid = true;
             if (CurrentValueChanged != null)
             {
                 CurrentValueChanged(this, new SensorReadingEventArgs<CompassReading> { SensorReading = CurrentValue });

@@ -190,11 +190,12 @@ namespace MeldaNia
             for (double d = 0; d < Length + step; d += step)
             {
                 int leg;
-                double gap = Distance(At(Math.Min(d, Length), out leg), position);
+                double at = Math.Min(d, Length);
+                double gap = Distance(At(at, out leg), position);
                 if (gap < best)
                 {
                     best = gap;
-                    along = Math.Min(d, Length);
+                    along = at;
                 }
             }
             return along;

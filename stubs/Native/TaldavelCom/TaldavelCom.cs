@@ -1,8 +1,8 @@
 // Stand-in for the native TaldavelCom.dll, the device test driver that the test pages take from
 // Application.Current.Resources["TaldavelCom"]. Headset detection: it calls the registered
 // callback, from a driver thread, with the current state on registration and when the phone host
-// plugs or unplugs a headset (PhoneStandIn.Hardware). Device management: it reads a provisioning document and keeps the
-// access points it defines, refusing an IAP name that exists.
+// plugs or unplugs a headset (PhoneStandIn.Hardware). Device management: it reads a provisioning
+// document and keeps the access points it defines, refusing an IAP name that exists.
 using System;
 using System.Collections.Generic;
 using System.Linq;
