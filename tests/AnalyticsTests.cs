@@ -180,8 +180,9 @@ namespace Tests
         public void OptOutIsKeptForTheNextRun()
         {
             analytics.Start("Main");
-            Thread.Sleep(200);
+            Assert.True(WaitFor(() => IsolatedStorageSettings.ApplicationSettings.Contains("analytics-unclosed-session-test-key")));
             Analytics.LoggingEnabled = false;
+            Assert.True(WaitFor(() => ReceivedEvents().Contains("9 optOut")));
             // The phone writes the settings when the app closes.
             IsolatedStorageSettings.ApplicationSettings.Save();
             Type nextRun = new NextRun().LoadFromAssemblyName(new AssemblyName("InAppAnalytics")).GetType("InAppAnalytics.Analytics");

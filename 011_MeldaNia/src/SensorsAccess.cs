@@ -346,12 +346,12 @@ namespace MeldaNia
         public void GetCompassHeading(out Int32 errorCode, out Int32 heading)
         {
             errorCode = compass.IsDataValid ? 0 : -1;
-            heading = compass.IsDataValid ? (Int32)Math.Round(compass.CurrentValue.TrueHeading) : 0;
+            heading = compass.IsDataValid ? (Int32)Math.Round(compass.CurrentValue.TrueHeading) % 360 : 0;
         }
 
         void CompassChanged(object sender, SensorReadingEventArgs<CompassReading> e)
         {
-            comSensors.UpdateCompassHeading((Int32)Math.Round(e.SensorReading.TrueHeading));
+            comSensors.UpdateCompassHeading((Int32)Math.Round(e.SensorReading.TrueHeading) % 360);
         }
 
         void CompassCalibrate(object sender, CalibrationEventArgs e)

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
@@ -123,7 +124,8 @@ namespace Microsoft.Phone.Info
 namespace System.IO.IsolatedStorage
 {
     /// <summary>
-    /// The app's settings, kept in its isolated store; written by Save.
+    /// The app's settings, kept in its isolated store; written by Save and when the program ends
+    /// normally.
     /// </summary>
     public class IsolatedStorageSettings : Dictionary<string, object>
     {
@@ -162,13 +164,22 @@ namespace System.IO.IsolatedStorage
         /// </summary>
         public void Save()
         {
-            List<string> lines = new List<string>();
-            foreach (KeyValuePair<string, object> pair in this)
+            // Other threads may change a setting meanwhile: the settings are copied, again if a
+            // change interrupted the copy.
+            List<KeyValuePair<string, object>> pairs = null;
+            while (pairs == null)
             {
-                if (pair.Value == null)
+                try
                 {
-                    continue;
+                    pairs = this.Where(pair => pair.Value != null).ToList();
                 }
+                catch (InvalidOperationException)
+                {
+                }
+            }
+            List<string> lines = new List<string>();
+            foreach (KeyValuePair<string, object> pair in pairs)
+            {
                 StringBuilder xml = new StringBuilder();
                 using (XmlWriter writer = XmlWriter.Create(xml))
                 {
