@@ -159,6 +159,57 @@ namespace Tests
         }
 
         [Fact]
+        public void InstallAfterReturningToThePageShowsProgress()
+        {
+            Start();
+            Server.Throttle = TimeSpan.FromMilliseconds(20);
+            Screen.Tap("Install");
+            Screen.Select("lstRegions", 0);
+            Screen.Select("lstRegions", 0);
+            Phone.Deactivate();
+            Phone.Activate();
+            Screen.Tap("btnInstall");
+            WaitFor(() => Text("installationStatus").StartsWith("Downloading "));
+            Server.Throttle = TimeSpan.Zero;
+            WaitFor(() => Page == "/MainPage.xaml");
+        }
+
+        [Fact]
+        public void ResultPageTrimsTheBackStackOnce()
+        {
+            Start();
+            Screen.Tap("Install");
+            Screen.Run(() => Phone.Frame.Navigate(new Uri("/InstallationResultPage.xaml?Result=0", UriKind.Relative)));
+            Phone.Deactivate();
+            Phone.Activate();
+            Screen.Tap("btnOk");
+            Assert.Equal("/MainPage.xaml", Page);
+        }
+
+        [Fact]
+        public void DeletionRestartedOnThePageCanBeLeft()
+        {
+            Installed(11, "Finland");
+            Start();
+            Screen.Select("lstInstalled", 0);
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                store.DeleteFile("Maps/11/roads.map");
+                store.DeleteFile("Maps/11/region.xml");
+                store.DeleteDirectory("Maps/11");
+            }
+            Screen.Tap("Delete");
+            Phone.Deactivate();
+            Phone.Activate();
+            for (int i = 0; i < 100 && Page.Contains("DeletionProgressPage"); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+                Phone.Back();
+            }
+            Assert.Equal("/Maploader;component/Views/RegionPage.xaml?RegionId=11&removeBackEntry=true", Page);
+        }
+
+        [Fact]
         public void ProgressTextsCountBytesAndPercent()
         {
             Start();

@@ -138,6 +138,41 @@ namespace Tests
         }
 
         [Fact]
+        public void ImportStartedDuringAnotherFollowsIt()
+        {
+            string[] cards = new[] { "One", "Two", "Three" }.Select(n => "BEGIN:VCARD\r\nVERSION:2.1\r\nFN:" + n + "\r\nEND:VCARD\r\n").ToArray();
+            int before = ContactImporter.Contacts.Count;
+            List<double> progress = new List<double>();
+            using (CountdownEvent done = new CountdownEvent(2))
+            {
+                VCardImporter importer = Screen.Run(() => new VCardImporter());
+                importer.VCardImportUpdate += progress.Add;
+                importer.VCardImportComplete += complete => done.Signal();
+                Screen.Run(() =>
+                {
+                    importer.StartVCardImporting(cards.Take(2).ToArray());
+                    importer.StartVCardImporting(cards.Skip(2).ToArray());
+                });
+                Assert.True(done.Wait(10000));
+            }
+            Assert.Equal(new[] { 1.0, 2.0, 1.0 }, progress);
+            Assert.Equal(new[] { "One", "Two", "Three" }, ContactImporter.Contacts.Skip(before).Select(c => c.Split("\r\n")[2].Substring(3)));
+        }
+
+        [Fact]
+        public void EmulatorConnectsAndPullsNoData()
+        {
+            Native.IsInitialized = false;
+            ClientApi client = new ClientApi(true);
+            ErrorStatus status;
+            Assert.True(client.Initialize());
+            Assert.True(client.SetupConnection(out status, null));
+            Assert.Empty(PullCards(client, out status));
+            Assert.Equal(ErrorStatus.GeneralFailure, status);
+            Assert.Equal(Native.S_OK, client.Disconnect());
+        }
+
+        [Fact]
         public void DisconnectEndsTheSession()
         {
             ClientApi client = new ClientApi(false);

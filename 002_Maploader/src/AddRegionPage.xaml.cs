@@ -225,9 +225,11 @@ namespace Maploader
 		{
 			switch(currentState)
 			{
+				case ProgressState.InstallationStarted:
 				case ProgressState.RegionSet:
 				case ProgressState.DownloadPending:
 				case ProgressState.DownloadProgress:
+				case ProgressState.DownloadResuming:
 					e.Cancel = true;
 					var text = string.Format(StringResources.wp7_maploader_exit_and_cancel_download, "\n");
 					var caption = StringResources.wp7_maploader_cancel_download;
@@ -325,9 +327,9 @@ namespace Maploader
 		void StartInstallRegion()
 		{
 			btnInstall.Visibility = Visibility.Collapsed;
-			// After dormancy the handler is already attached, so it is not added again, which
-			// would double every event.
-			if (!recoverFromDormant)
+			// After dormancy with an operation under way the handler is already attached, so it is
+			// not added again, which would double every event.
+			if (!recoverFromDormant || currentState == ProgressState.Idle)
 			{
 				currentState = ProgressState.InstallationStarted;
 				regionManager.InstallationProgress += InstallationProgressHandler;

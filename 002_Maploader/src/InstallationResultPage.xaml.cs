@@ -15,13 +15,17 @@ namespace Maploader
         }
 
         /// <summary>
-        /// Dropping the previous page from the back stack makes OK or Back return past it. The
-        /// "Result" indexer throws if the query lacks that key.
+        /// Dropping the previous page from the back stack on the first arrival makes OK or Back
+        /// return past it. The "Result" indexer throws if the query lacks that key.
         /// </summary>
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            // Remove the previous page from the back stack
-            this.NavigationService.RemoveBackEntry();
+            // Remove the previous page from the back stack, once: a later arrival (the app
+            // reactivated) finds it removed already
+            if (e.NavigationMode == NavigationMode.New)
+            {
+                this.NavigationService.RemoveBackEntry();
+            }
 
             string result = this.NavigationContext.QueryString["Result"];
 

@@ -23,8 +23,9 @@ namespace Maploader
         public DeletionProgressPage()
         {
             InitializeComponent();
-            // The handler is attached once per page instance and removed only after a completion
-            // that does not carry code 40.
+            // The handler is attached once per page instance, removed after a completion that
+            // does not carry code 40, and attached again when a later arrival restarts the
+            // deletion.
             regionManager.DeletionProgress += new DeletionProgressEventHandler(OnDeletionProgress);
         }
 
@@ -43,6 +44,8 @@ namespace Maploader
             // display.
             if ( pageIsInitialized )
             {
+                regionManager.DeletionProgress -= OnDeletionProgress;
+                regionManager.DeletionProgress += OnDeletionProgress;
                 StartDeleteRegion();
             }
             pageIsInitialized = true;

@@ -356,12 +356,18 @@ namespace PBAP
 
         /// <summary>
         /// The abort result is ignored, so Disconnect is still attempted after a failed abort; the
-        /// returned HRESULT is the one from Disconnect.
+        /// returned HRESULT is the one from Disconnect. In the emulator there is no device, and
+        /// the disconnect succeeds.
         /// </summary>
         public int Disconnect()
         {
             int hr = Native.E_FAIL;
             IHeaderCollection headerCollection = null;
+            if (mEmulator)
+            {
+                mIsConnected = false;
+                return Native.S_OK;
+            }
 
             headerCollection = (IHeaderCollection)new CHeaderCollection();
             hr = mDevice.Abort(headerCollection);
@@ -384,6 +390,10 @@ namespace PBAP
         {
             IHeaderCollection pHeaders = null;
             ErrorStatus errorStatus = PrepareObexGetHeaders(config, out pHeaders);
+            if (errorStatus != ErrorStatus.Success)
+            {
+                return errorStatus;
+            }
             if (worker.CancellationPending)
             {
                 return ErrorStatus.Cancelled;
@@ -419,9 +429,12 @@ namespace PBAP
 
             int hr = Native.S_OK;
             string target = "";
-            // The result is overwritten by AddName, so a rejected handle string is not reported
-            // here.
+            // A rejected handle string fails the request.
             hr = (int)NormalizeConfigStrings(config, ref target);
+            if (FAILED(hr))
+            {
+                return ErrorStatus.GeneralFailure;
+            }
 
             hr = pHeaders.AddName(target);
             if (FAILED(hr))
@@ -429,9 +442,9 @@ namespace PBAP
                 return ErrorStatus.GeneralFailure;
             }
 
-            byte[] typeName = Encoding.UTF8.GetBytes(kMimeType);
-            // The length counts one byte beyond the encoded text, for a terminating null.
-            hr = pHeaders.AddType((uint)typeName.Length+1, typeName);
+            // The encoded text carries its terminating null, which the length counts.
+            byte[] typeName = Encoding.UTF8.GetBytes(kMimeType + "\0");
+            hr = pHeaders.AddType((uint)typeName.Length, typeName);
             if (FAILED(hr))
             {
                 return ErrorStatus.GeneralFailure;
@@ -502,8 +515,12 @@ namespace PBAP
 
             IStream readStream = null;
             // A failed Get leaves hr failed, so the loop below never runs and GeneralFailure is
-            // returned.
-            int hr = mDevice.Get(headers, out readStream);
+            // returned. The emulator has no device to get from, which fails the same way.
+            int hr = Native.E_FAIL;
+            if (!mEmulator)
+            {
+                hr = mDevice.Get(headers, out readStream);
+            }
             if (FAILED(hr))
             {
                 result = ErrorStatus.GeneralFailure;

@@ -226,7 +226,7 @@ namespace PBAP
     public interface IHeaderCollection
     {
         /// <summary>
-        /// Array lengths come from SizeParamIndex = 1, which points at the ulSize argument, so
+        /// Array lengths come from SizeParamIndex = 0, which points at the ulSize argument, so
         /// ulSize must equal the array length.
         /// </summary>
         [PreserveSig] int AddByteArray(byte Id, uint ulSize, byte pData);
@@ -240,21 +240,21 @@ namespace PBAP
         [PreserveSig] int AddName(
                        string pszName);
         [PreserveSig] int AddType(uint ulSize,
-                        [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] byte[] pData);
+                        [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] byte[] pData);
         [PreserveSig] int AddLength(uint ulLength);
         [PreserveSig] int AddTimeOld(uint ulTime);
         [PreserveSig] int AddTime(FILETIME pFiletime);
         [PreserveSig] int AddDescription(
                         string pszDescription);
         [PreserveSig] int AddTarget(uint ulSize,
-                          [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] byte[] pData);
+                          [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] byte[] pData);
         [PreserveSig] int AddHTTP(uint ulSize, byte pData);
         [PreserveSig] int AddBody(uint ulSize, byte pData);
         [PreserveSig] int AddEndOfBody(uint ulSize, byte pData);
         [PreserveSig] int AddWho(uint ulSize, byte pData);
         [PreserveSig] int AddConnectionId(uint ulConnectionId);
         [PreserveSig] int AddAppParams(uint ulSize,
-                         [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] byte[] pData);
+                         [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] byte[] pData);
         [PreserveSig] int AddObjectClass(uint ulSize, byte pData);
         [PreserveSig] int EnumHeaders(IHeaderEnum pHeaderEnum);
         [PreserveSig] int InsertHeader(OBEX_HEADER pHeader);
@@ -332,10 +332,9 @@ namespace PBAP
     public interface IStream
     {
         /// <summary>
-        /// SizeParamIndex = 3 points past the two-parameter list, so the marshaller cannot use it
-        /// to size pv.
+        /// SizeParamIndex = 1 points at cb, so the marshaller sizes pv by it.
         /// </summary>
-        [PreserveSig] int Read([Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 3)] byte[] pv, int cb, out uint pcbRead);
+        [PreserveSig] int Read([Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] byte[] pv, int cb, out uint pcbRead);
         [PreserveSig] int Write(System.IntPtr pv, uint cb, out uint pcbWritten);
         [PreserveSig] int WriteAll(char cOpCode, System.IntPtr pv, uint cb, out uint pcbWritten);
         [PreserveSig] int Seek(ulong dlibMove,int dwOrigin,out ulong plibNewPosition);

@@ -31,6 +31,8 @@ namespace PBAP
         BackgroundWorker vCardImportWorker;
 
         string[] vCards;
+        string[] waitingVCards;
+        bool importFailed;
         double progress;
         IImportVCard importVCard;
         bool mRegistered;
@@ -60,12 +62,17 @@ namespace PBAP
 
         public void StartVCardImporting(string[] receivedVCards)
         {
-            progress = 0;
-            vCards = receivedVCards;
-            // A call made while an import is running replaces vCards but starts no new run, so the
-            // running loop may switch to the new array partway through.
+            // A call made while an import is running waits, with any other such call, until that
+            // run completes, and is imported in a run of its own.
             if (vCardImportWorker.IsBusy != true) {   
+                progress = 0;
+                importFailed = false;
+                vCards = receivedVCards;
                 vCardImportWorker.RunWorkerAsync(); 
+            }
+            else
+            {
+                waitingVCards = waitingVCards == null ? receivedVCards : waitingVCards.Concat(receivedVCards).ToArray();
             }
         }
 
@@ -95,7 +102,10 @@ namespace PBAP
 
                 for (int i = 0; i < vCards.Count(); i++)
                 {
-                    ImportVCard(vCards[i]);
+                    if (ImportVCard(vCards[i]) == ImportStatus.fail)
+                    {
+                        importFailed = true;
+                    }
                     // The progress value is not used; the handler counts one step for each report.
                     worker.ReportProgress((int)(i));
                 }
@@ -105,7 +115,13 @@ namespace PBAP
         {
             if (VCardImportComplete != null)
             {
-                VCardImportComplete(e.Cancelled == false);
+                VCardImportComplete(e.Cancelled == false && !importFailed);
+            }
+            if (waitingVCards != null)
+            {
+                string[] waiting = waitingVCards;
+                waitingVCards = null;
+                StartVCardImporting(waiting);
             }
         }
 
