@@ -61,11 +61,7 @@ namespace Tests
         {
             // Lets work still queued or in flight finish before the next test.
             Thread.Sleep(500);
-            // LoggingEnabled's setter takes a reference of its own; release them all.
-            for (int i = 0; i < 3; i++)
-            {
-                analytics.Dispose();
-            }
+            analytics.Dispose();
         }
 
         static bool WaitFor(Func<bool> condition)
@@ -196,6 +192,9 @@ namespace Tests
             analytics.Start("Main");
             Thread.Sleep(200);
             analytics.SaveState("Main");
+            Thread.Sleep(300);
+            Assert.Empty(Received());
+            Assert.Equal(1, CachedFiles());
             Assert.True(PhoneApplicationService.Current.State.ContainsKey("analytics-data"));
             Assert.Throws<Exception>(() => analytics.LogEvent(Analytics.EventTypes.ActivityEvent, "Main", "tap"));
 
@@ -216,12 +215,49 @@ namespace Tests
             Assert.True(WaitFor(() => Received().Count == 1));
             Analytics.LoggingEnabled = false;
             Assert.True(CachedFiles() > 0);
-            for (int i = 0; i < 3; i++)
-            {
-                analytics.Dispose();
-            }
+            analytics.Dispose();
             Assert.Equal(0, CachedFiles());
-            Assert.True(Analytics.LoggingEnabled);
+            Assert.False(Analytics.LoggingEnabled);
+            Analytics.LoggingEnabled = true;
+        }
+
+        [Fact]
+        public void RestoredInstanceIsReleasedByItsDispose()
+        {
+            analytics.Start("Main");
+            Thread.Sleep(200);
+            analytics.SaveState("Main");
+            // Tombstoned: the app's instance is gone, its state kept by the phone.
+            analytics.Dispose();
+            Analytics restored = Analytics.RestoreAnalytics();
+            Assert.NotSame(analytics, restored);
+            restored.Dispose();
+            Analytics next = Analytics.Instance();
+            Assert.NotSame(restored, next);
+            next.Dispose();
+        }
+
+        [Fact]
+        public void EnvelopeIsBuiltWithoutDeviceId()
+        {
+            analytics.Dispose();
+            PhoneStandIn.Device.Set("DeviceUniqueId", null);
+            try
+            {
+                Analytics app = Analytics.Instance();
+                app.Initialize("test-key", "1.0");
+                app.MinimumBundleSize = 1;
+                app.Start("Main");
+                Thread.Sleep(200);
+                app.LogEvent(Analytics.EventTypes.ActivityEvent, "Main", "tap");
+                Assert.True(WaitFor(() => Received().Count == 1));
+                Assert.Equal("", Received()[0].GetProperty("e").GetProperty("c").GetProperty("mi").GetString());
+                app.Dispose();
+            }
+            finally
+            {
+                PhoneStandIn.Device.Set("DeviceUniqueId", "stand-in-device-1");
+            }
         }
 
         [Fact]

@@ -463,9 +463,13 @@ namespace InAppAnalytics
 					}
 					if (sPersistentAnalyticsData.LoggingEnabled != value)
 					{
-						// This calls Instance(), which increments the reference count with no
-						// matching Dispose.
-						Instance().HandleLoggingStateChange(value);
+						// The shared instance is used without taking a reference, so the setter
+						// needs no matching Dispose.
+						if (sAnalytics == null)
+						{
+							sAnalytics = new Analytics();
+						}
+						sAnalytics.HandleLoggingStateChange(value);
 					}
 				}
 			}
@@ -533,6 +537,10 @@ namespace InAppAnalytics
 				    PhoneApplicationService.Current.State.ContainsKey(sAnalyticsDataKey))
 				{
 					sAnalytics = new Analytics();
+					// As in Instance(): the restored instance is the caller's reference, which its
+					// Dispose releases.
+					sReferenceCount++;
+					sSingletonDisposed = false;
 					sAnalytics.RestoreDataFromPhoneApplicationService();
 				}
 				if (sAnalytics != null && sAnalytics.mAnalyticsData.SessionId != null)
@@ -594,10 +602,13 @@ namespace InAppAnalytics
 					// Reinitialize the instance - everything is closed and removed,
 					// it would be confusing, if singleton object fields would contain old data
 					mAnalyticsData = new AnalyticsData();
-					// Persistent settings go back to defaults, which turns logging on again and
-					// forgets the backend Uri.
+					// Persistent settings go back to defaults, which forgets the backend Uri; the
+					// user's choice of logging is kept.
+					bool loggingEnabled = sPersistentAnalyticsData.LoggingEnabled;
 					sPersistentAnalyticsData = new PersistentAnalyticsData();
+					sPersistentAnalyticsData.LoggingEnabled = loggingEnabled;
 					SavePersistentDataToAppSettings();
+					NetworkChange.NetworkAddressChanged -= new NetworkAddressChangedEventHandler(OnNetworkChange);
 				}
 				catch (Exception e)
 				{
@@ -984,10 +995,10 @@ namespace InAppAnalytics
 			mAnalyticsData.Events.Add(sendData);
 
 
-			// Only activity events, and error events with writeToCache set, count toward a bundle.
-			// Starts and stops stay buffered until a write.
-			if (type == EventTypes.ActivityEvent ||
-			    (type == EventTypes.ErrorEvent && writeToCache != false))
+			// Only activity and error events with writeToCache set count toward a bundle. Starts
+			// and stops stay buffered until a write.
+			if ((type == EventTypes.ActivityEvent || type == EventTypes.ErrorEvent) &&
+			    writeToCache != false)
 			{
 				mAnalyticsData.CurrentEventCount++;
 				if (mAnalyticsData.CurrentEventCount >= mAnalyticsData.MinimumBundleSize)
@@ -1387,8 +1398,6 @@ namespace InAppAnalytics
 			
 			byte[] bundles = new byte[0];
 			byte[] delimeter = UTF8Encoding.UTF8.GetBytes(System.Net.HttpUtility.UrlEncode(","));
-			int index = 0;
-			int count = eventDataFiles.Count;
 			using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
 			{
 				foreach (string eventDataFile in eventDataFiles)
@@ -1404,24 +1413,22 @@ namespace InAppAnalytics
 							sourceStrem.Close();
 						}
 						int newLength = localBundle.Length + bundles.Length;
-						// A delimiter is added after every listed file except the last, even when
-						// a later file is missing. For example, with files A and B where B is
-						// missing, the body ends "A,".
-						bool addDelimeter = index < (count - 1);
+						// A delimiter goes between a file and the one read before it, so a listed
+						// file that is missing leaves no stray delimiter.
+						bool addDelimeter = bundles.Length > 0;
 						if (addDelimeter)
 						{
 							newLength += delimeter.Length;
 						}
 						byte[] newBundles = new byte[newLength];
 						bundles.CopyTo(newBundles, 0);
-						localBundle.CopyTo(newBundles, bundles.Length);
 						if (addDelimeter)
 						{
-							delimeter.CopyTo(newBundles, localBundle.Length + bundles.Length);
+							delimeter.CopyTo(newBundles, bundles.Length);
 						}
+						localBundle.CopyTo(newBundles, newLength - localBundle.Length);
 						bundles = newBundles;
 					}
-					index++;
 				}
 			}
 			int sendLength = jsonStart.Length + bundles.Length + jsonEnd.Length;
@@ -1611,9 +1618,8 @@ namespace InAppAnalytics
 			object deviceUniqueId;
 			DeviceExtendedProperties.TryGetValue("DeviceUniqueId", out deviceUniqueId);
 			sPersistentAnalyticsData.DeviceModel = (deviceManufacturer as string) + " " + deviceName;
-			// Convert throws if DeviceUniqueId is missing. The init worker catches this and logs
-			// it.
-			sPersistentAnalyticsData.DeviceId = Convert.ToBase64String(deviceUniqueId as byte[]);
+			// A missing DeviceUniqueId gives an empty id.
+			sPersistentAnalyticsData.DeviceId = Convert.ToBase64String((deviceUniqueId as byte[]) ?? new byte[0]);
 			sPersistentAnalyticsData.PlatformName = "WP";
 			sPersistentAnalyticsData.PlatformVersion = Environment.OSVersion.Version.ToString();
 			string fullName = Assembly.GetExecutingAssembly().FullName;
