@@ -69,12 +69,13 @@ namespace Tests
         [Fact]
         public void ThreeDigitNetworkCodeInUsOrCanada()
         {
-            Given("IMSI", "310260555000111");
+            Given("IMSI", "310026555000111");
             Given("MCC", "310");
-            Given("MNC", "260");
+            Given("MNC", "26");
             using (IDeviceManager manager = new DeviceManager())
             {
                 SimData sim = manager.GetActiveSimDetails();
+                Assert.Equal("026", sim.MNC);
                 Assert.Equal("555000111", sim.BaseMSIN);
                 Assert.Equal("US", sim.CountryCode);
                 Assert.True(sim.IsMCCBelongsToUsOrCanada());

@@ -51,6 +51,22 @@ namespace Tests
         }
 
         [Fact]
+        public void PinCodeQueryIsJapaneseOnAJapanesePhone()
+        {
+            CultureInfo culture = Screen.Run(() => CultureInfo.CurrentUICulture);
+            Screen.Run(() => CultureInfo.CurrentUICulture = new CultureInfo("ja-JP"));
+            try
+            {
+                ShowQuery();
+                Assert.Contains("\"続行\"", Screen.Describe());
+            }
+            finally
+            {
+                Screen.Run(() => CultureInfo.CurrentUICulture = culture);
+            }
+        }
+
+        [Fact]
         public void PasskeyIsCappedAtTwelveCharacters()
         {
             List<string> events = ShowQuery();

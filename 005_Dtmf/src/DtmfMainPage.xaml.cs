@@ -358,8 +358,11 @@ namespace Dtmf
             string sound = SoundFileName(keyName);
             try
             {
-                System.IO.Stream stream = TitleContainer.OpenStream(sound);
-                SoundEffect effect = SoundEffect.FromStream(stream);
+                SoundEffect effect;
+                using (System.IO.Stream stream = TitleContainer.OpenStream(sound))
+                {
+                    effect = SoundEffect.FromStream(stream);
+                }
                 // XNA audio in a Silverlight app needs the framework dispatcher pumped before a
                 // sound plays.
                 FrameworkDispatcher.Update();

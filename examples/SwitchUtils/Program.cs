@@ -28,12 +28,12 @@ namespace SwitchUtilsExample
             string passkey = Console.ReadLine();
             if (string.IsNullOrEmpty(passkey))
             {
-                Screen.Tap("Cancel");
+                Screen.Tap("Button#2");
             }
             else
             {
                 Screen.Type("TextBox#1", passkey);
-                Screen.Tap("Continue");
+                Screen.Tap("Button#1");
             }
         }
     }

@@ -107,6 +107,7 @@ namespace Nokia.Device.Utilities.Core
                     devDetails = new DeviceData(strMobileNumber);
 
                 }
+                pinnedByteArray.Free();
 
             }
             return devDetails;
@@ -155,15 +156,15 @@ namespace Nokia.Device.Utilities.Core
                     m_NativeInterface.GetNetworkInformation(out mcc, out mnc, out lac, out cellId);
 
 
-                    // Restores the leading zero of a one-digit MNC: 5 becomes "05", while 45 and
+                    // Restores the leading zeros of the MNC, which has two digits, or three in the
+                    // US and Canada: 5 becomes "05", 26 under MCC 310 becomes "026", while 45 and
                     // 260 are unchanged. GetMSIN depends on this because it strips as many
                     // characters as the MCC and MNC text together.
-                    if (mnc < 10)
-                        MncValue = "0";
-                    MncValue = MncValue + Convert.ToString(mnc);
+                    MncValue = Convert.ToString(mnc).PadLeft(mcc == 302 || (mcc >= 310 && mcc <= 316) ? 3 : 2, '0');
 
                     simDetails = new SimData(strImsi,Convert.ToString(mcc),MncValue,GetMSIN(strImsi,mcc,MncValue),Convert.ToString(lac),Convert.ToString(cellId));
                 }
+                pinnedByteArray.Free();
 
             }
             return simDetails;      

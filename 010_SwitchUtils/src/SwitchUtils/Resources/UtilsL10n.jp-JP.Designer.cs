@@ -15,7 +15,7 @@ namespace SwitchUtils.Resources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
+        private static global::System.Globalization.CultureInfo resourceCulture = new global::System.Globalization.CultureInfo("ja-JP");
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal UtilsL10n_jp_JP() {
@@ -28,7 +28,7 @@ namespace SwitchUtils.Resources {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SwitchUtils.Resources.UtilsL10n.jp-JP", typeof(UtilsL10n_jp_JP).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SwitchUtils.Resources.UtilsL10n", typeof(UtilsL10n_jp_JP).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
