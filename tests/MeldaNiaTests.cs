@@ -265,6 +265,27 @@ namespace Tests
         }
 
         [Fact]
+        public void LastKnownPositionBeforeAnyFixIsAnError()
+        {
+            SensorsAccess sensors = Screen.Run(() => new SensorsAccess());
+            int error;
+            double lat, lon, course, alt, speed, hacc, vacc;
+            uint time;
+            int type;
+            sensors.GetLastKnownPosition(out error, out lat, out lon, out course, out alt, out speed, out hacc, out vacc, out time, out type);
+            Assert.Equal(-1, error);
+        }
+
+        [Fact]
+        public void InvalidInputCourseIsUnknown()
+        {
+            MapMatcherObserver matcher = Screen.Run(() => new MapMatcherObserver());
+            Screen.Run(() => EngineSensors.Instance.UpdatePosition(60.17, 24.94, -1, 10, 5, 3, 4, 0, 1));
+            Assert.True(double.IsNaN(Screen.Run(() => matcher.InputLocation.Course)));
+            Assert.Equal(5, Screen.Run(() => matcher.InputLocation.Speed));
+        }
+
+        [Fact]
         public void UnknownCentreIsRefused()
         {
             Assert.Throws<Exception>(() => Screen.Run(() => map.Center = GeoCoordinate.Unknown));

@@ -82,17 +82,15 @@ namespace MeldaNia
         /// <summary>Stops the current instructions.</summary>
         public void Clear()
         {
-            // Queue and instance are reset only while a clip is actually playing.
-            if (IsPlaying())
+            // Queue and instance are reset whether a clip is playing, has just ended or none
+            // started, so nothing queued before plays later.
+            timer.Stop();
+            tracks.Clear();
+            if (sfxInstance != null)
             {
-                timer.Stop();
-                tracks.Clear();
-                if (sfxInstance != null)
-                {
-                    sfxInstance.Stop();
-                    sfxInstance.Dispose();
-                    sfxInstance = null;
-                }
+                sfxInstance.Stop();
+                sfxInstance.Dispose();
+                sfxInstance = null;
             }
         }
 
@@ -103,17 +101,29 @@ namespace MeldaNia
             {
                 String fileName = tracks.Dequeue();
                 StreamResourceInfo streamInfo = Application.GetResourceStream(new Uri(fileName, UriKind.RelativeOrAbsolute));
-                // A missing resource drops that file without starting the timer, so the rest of
-                // the queue waits until the next PlayFile call.
+                // A missing resource drops that file, and the next one in the queue is played.
                 if (streamInfo != null && streamInfo.Stream != null)
                 {
-                    SoundEffect sfx = SoundEffect.FromStream(streamInfo.Stream);
+                    SoundEffect sfx;
+                    using (streamInfo.Stream)
+                    {
+                        sfx = SoundEffect.FromStream(streamInfo.Stream);
+                    }
+                    // A clip that stopped before the timer noticed is released here.
+                    if (sfxInstance != null)
+                    {
+                        sfxInstance.Dispose();
+                    }
                     sfxInstance = sfx.CreateInstance();
                     sfxInstance.Volume = volume;
                     sfxInstance.Play();
                     // The timer runs only while sfxInstance is set, which is why timer_Tick can
                     // read it without a null check.
                     timer.Start();
+                }
+                else
+                {
+                    PlayNextFile();
                 }
             }
         }

@@ -117,11 +117,11 @@ namespace MeldaNia
         /// <returns>Nothing</returns>
         public void setData(Stream inputStream)
         {
-            // Requires a stream that reports Length. The whole length is read into one buffer, and
-            // the size is cast to int for Read.
+            // Requires a stream that reports Length. The stream is copied into a buffer of the
+            // whole length, however few bytes each read gives.
             Int64 sz = inputStream.Length;
             byte[] buffer = new byte[sz];
-            inputStream.Read(buffer, 0, (int)sz);
+            inputStream.CopyTo(new MemoryStream(buffer));
 
             // Pinned so the collector cannot move the buffer while the engine reads from its
             // address. After Free the address is no longer valid, so it is usable only during

@@ -111,11 +111,12 @@ namespace MeldaNia
             // array would throw here before any handler is called.
             Debug.Info(Debug.Component.Finder, "SearchDone: " + results.Length);
 
-            // The field is read once for the check and again for the call. An unsubscribe in
-            // between could leave it null at the call.
-            if (finderResultAvailableHandler != null)
+            // The field is read once, so an unsubscribe on another thread cannot leave it null at
+            // the call.
+            FinderHandler handler = finderResultAvailableHandler;
+            if (handler != null)
             {
-                finderResultAvailableHandler(this, 
+                handler(this, 
                     new FinderResultArgs((FinderError)errorCode, results));
             }
         }

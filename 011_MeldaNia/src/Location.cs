@@ -380,7 +380,7 @@ namespace MeldaNia
                                      ", typeName=" + this.TypeName +
                                      ", placeName=" + this.PlaceName +
                                      ", placeType=" + this.PlaceType +
-                                     "otherData" + this.OtherData +
+                                     ", otherData=" + this.OtherData +
                                      ", type=" + this.Type +
                                      ", meta=" + this.MetaData;
         }

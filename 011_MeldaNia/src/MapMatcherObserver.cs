@@ -236,10 +236,10 @@ namespace MeldaNia
             aComLocation.GetInputCourse(out course);
 
             // GeoCoordinate throws ArgumentOutOfRangeException for a course outside 0 to 360, so
-            // an invalid course becomes 0. That value reads the same as due north.
+            // an invalid course becomes NaN (unknown), as speed and accuracy do below.
             if (course < 0 || course > 360)
             {
-                course = 0;
+                course = double.NaN;
             }
 
             double speed;

@@ -31,11 +31,13 @@ namespace MeldaNia
 
         internal MapSensor()
         {
-            // In the designer no native sensor is created.
+            // In the designer no native sensor is created, and no connection type is passed on.
             if (!DesignerProperties.IsInDesignTool)
+            {
                 mapSensor = (IMapSensor)COMFactory.CreateInstance(COMFactory.ComClassIds.MapSensor);
-            CheckCurrentNetworkType();
-            Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.NetworkAvailabilityChanged += NetworkAvailabilityChanged;
+                CheckCurrentNetworkType();
+                Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.NetworkAvailabilityChanged += NetworkAvailabilityChanged;
+            }
         }
 
         public bool Enabled

@@ -145,10 +145,10 @@ namespace MeldaNia
         {
             var geoPosition = e.Position.Location;
             // The timestamp comes from the watcher, not from e.Position.
-            var timeUTC = geoCoordinateWatcher.Position.Timestamp.DateTime;
+            var timeUTC = geoCoordinateWatcher.Position.Timestamp.UtcDateTime;
             DateTime origin = new DateTime(1970, 1, 1);
-            // Seconds from the epoch origin, using DateTimeOffset.DateTime, which drops the
-            // offset. Convert.ToUInt32 rounds to the nearest even value (2.5 s gives 2, 3.5 s
+            // Seconds from the epoch origin, in UTC whatever the offset of the timestamp.
+            // Convert.ToUInt32 rounds to the nearest even value (2.5 s gives 2, 3.5 s
             // gives 4), Math.Abs makes a time before the origin positive, and values above
             // UInt32.MaxValue throw OverflowException.
             UInt32 time = Convert.ToUInt32(Math.Abs((timeUTC - origin).TotalSeconds));
@@ -283,10 +283,11 @@ namespace MeldaNia
             // The outputs are filled even for an unknown position, so callers must check error
             // first.
             GeoCoordinate geoPosition = geoCoordinateWatcher.Position.Location;
-            DateTime timeUTC = geoCoordinateWatcher.Position.Timestamp.DateTime;
+            DateTime timeUTC = geoCoordinateWatcher.Position.Timestamp.UtcDateTime;
             DateTime origin = new DateTime(1970, 1, 1);
-            // Same epoch conversion as PositionChanged, with the same rounding and overflow rules.
-            time = Convert.ToUInt32(Math.Abs((timeUTC - origin).TotalSeconds));
+            // Same epoch conversion as PositionChanged, with the same rounding and overflow rules;
+            // an unknown position, whose timestamp is the minimum date, gives 0.
+            time = geoPosition.IsUnknown ? 0 : Convert.ToUInt32(Math.Abs((timeUTC - origin).TotalSeconds));
  
             latitude = geoPosition.Latitude;
             longitude = geoPosition.Longitude;

@@ -146,8 +146,9 @@ namespace MeldaNia
 
         /// <summary>
         /// Rebuilds Voices from scratch, so every call replaces all Voice objects. A count of 0
-        /// leaves the collection empty.
+        /// leaves the collection empty. One rebuild runs at a time, whichever thread calls it.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void LoadVoiceList()
         {
             this.Voices.Clear();
