@@ -91,9 +91,9 @@ namespace Maploader
 			{
 				case ProgressState.RegionSet:
 					btnInstall.IsEnabled = false;
-					// Error 14 means storage is short; the page unsubscribes and returns to Idle
+					// Storage is short: the page unsubscribes and returns to Idle
 					// so no further progress is shown for this attempt.
-					if (e.errorCode == 14) // needs more free storage
+					if (e.errorCode == ErrorCodes.NotEnoughStorage)
 					{
 						var sizeToFree = e.MissingFreeSpace;
 						var msg = string.Format(StringResources.wp7_maploader_free_up_space_fmt, Helper.FormattedSize(sizeToFree), StringResources.wp7_maploader_install_btn);
@@ -130,8 +130,7 @@ namespace Maploader
 					// For example, currentValue 250 against a maximum of 1000 gives 25 percent,
 					// provided Helper.ToPercentage divides as named.
 					var percent = Helper.ToPercentage(e.currentValue, ctlProgress.Maximum);
-					var installedTemplate = StringResources.wp7_maploader_downloading_number_fmt;
-					installationStatus.Text = String.Format(installedTemplate, percent, 100);
+					installationStatus.Text = String.Format(StringResources.wp7_maploader_downloading_number_fmt, percent, 100);
 					break;
 				case ProgressState.DownloadResuming:
 					installationStatus.Text = StringResources.wp7_maploader_reconnecting;
@@ -141,9 +140,8 @@ namespace Maploader
 					// swallowed in this state.
 					_btnAbortInstallation.IsEnabled = false;
 					ctlProgress.Value = e.currentValue;
-					var percent2 = Helper.ToPercentage(e.currentValue, ctlProgress.Maximum);
-					var installTemplate = StringResources.wp7_maploader_install_progress_fmt;
-					installationStatus.Text = String.Format(installTemplate, AddRegionViewModel.Instance.DownloadRegionName, percent2, 100);
+					var installPercent = Helper.ToPercentage(e.currentValue, ctlProgress.Maximum);
+					installationStatus.Text = String.Format(StringResources.wp7_maploader_install_progress_fmt, AddRegionViewModel.Instance.DownloadRegionName, installPercent, 100);
 					break;
 				case ProgressState.InstallationCompleted:
 					regionManager.InstallationProgress -= InstallationProgressHandler;
@@ -162,8 +160,8 @@ namespace Maploader
 
 		void ShowInstallationResult(int errorCode)
 		{
-			// Error 2 returns to the previous page without trimming the back stack.
-			if (errorCode == 2)
+			// NotFound returns to the previous page without trimming the back stack.
+			if (errorCode == ErrorCodes.NotFound)
 			{
 				if (NavigationService.CanGoBack)
 					NavigationService.GoBack();

@@ -29,9 +29,7 @@ namespace Maploader
             {
                 // The byte count from the region manager is turned into display text by
                 // Helper.FormattedSize.
-                ulong archiveSize = RegionManager.Instance.ArchiveSize;
-                string requirements = Helper.FormattedSize(archiveSize);
-                return requirements;
+                return Helper.FormattedSize(RegionManager.Instance.ArchiveSize);
             }
         }
 
@@ -47,10 +45,8 @@ namespace Maploader
         {
             get
             {
-                string error = StringResources.wp7_maploader_connect_to_network;
                 // As on the main page: a line break for {0} and the manager's error text for {1}.
-                string result = string.Format(error, "\n", RegionManager.Instance.ErrorText);
-                return result;
+                return string.Format(StringResources.wp7_maploader_connect_to_network, "\n", RegionManager.Instance.ErrorText);
             }
         }
 
@@ -59,8 +55,7 @@ namespace Maploader
             get
             {
                 // This reads the region that is currently being downloaded.
-                RegionItem downloadRegion = RegionManager.Instance.downloadRegion;
-                return downloadRegion.RegionName;
+                return RegionManager.Instance.downloadRegion.RegionName;
             }
         }
     }

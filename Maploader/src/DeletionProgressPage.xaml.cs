@@ -24,7 +24,7 @@ namespace Maploader
         {
             InitializeComponent();
             // The handler is attached once per page instance, removed after a completion that
-            // does not carry code 40, and attached again when a later arrival restarts the
+            // is not a cancel, and attached again when a later arrival restarts the
             // deletion.
             regionManager.DeletionProgress += new DeletionProgressEventHandler(OnDeletionProgress);
         }
@@ -102,15 +102,15 @@ namespace Maploader
                 case ProgressState.deletionCompleted:
                     {
                         // ignore completion caused by a user cancel
-                        if (40 != e.errorCode)
+                        if (ErrorCodes.Cancelled != e.errorCode)
                         {
                             deletionOngoing = false;
                             // unregister deletion progress related event handler
                             regionManager.DeletionProgress -= OnDeletionProgress;
 
-                            // With code 2 the page stays open. With any other code it optionally
+                            // With NotFound the page stays open. With any other code it optionally
                             // removes the back entry and then goes back.
-                            if (2 != e.errorCode)
+                            if (ErrorCodes.NotFound != e.errorCode)
                             {
                                 if (removeBackEntry)
                                 {
@@ -137,7 +137,7 @@ namespace Maploader
         /// <param name="e"></param>
         private void OnBackKeyPressed(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Back is blocked until a completion other than code 40 clears the flag.
+            // Back is blocked until a completion other than a cancel clears the flag.
             if (deletionOngoing)
             {
                 e.Cancel = true;

@@ -397,9 +397,9 @@ namespace Maploader
             // nothing.
             if (e.OriginalSource is TextBlock)
             {
-                TextBlock index = e.OriginalSource as TextBlock;
+                TextBlock block = e.OriginalSource as TextBlock;
 
-                viewModel.SelectRegionForDeletion(index.Text);
+                viewModel.SelectRegionForDeletion(block.Text);
 
                 SetContextMenuPosition((ListBox)sender, e);
 

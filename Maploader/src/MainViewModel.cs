@@ -31,8 +31,7 @@ namespace Maploader
             {
                 if (ContentFileManager.Instance.OperationError != 0)
                 {
-                    string error = string.Format(StringResources.wp7_maploader_connect_to_network, "\n", ContentFileManager.Instance.ErrorText);
-                    return error;
+                    return string.Format(StringResources.wp7_maploader_connect_to_network, "\n", ContentFileManager.Instance.ErrorText);
                 }
                 else
                     return null;
