@@ -188,17 +188,17 @@ namespace PBAP
 
             if (Native.IsInitialized)
             {
-                object config = (object)transport;
+                object config = transport;
                 hr = mPropBag.Write(Native.szTransport, ref config);
                 if (hr == Native.S_OK)
                 {
-                    config = (object)btAddress;
+                    config = btAddress;
                     hr = mPropBag.Write(Native.szAddress, ref config);
                 }
 
                 if (hr == Native.S_OK)
                 {
-                    config = (object)requestedService;
+                    config = requestedService;
                     hr = mPropBag.Write(Native.szRequestedServiceUUID, ref config);
                 }
             }
@@ -220,9 +220,8 @@ namespace PBAP
         {
             Native.Init();
             int hr = Native.E_FAIL;
-            IObex CancelObex = null;
-            CancelObex = (IObex)new CObex(); 
-            hr = CancelObex.CancelPendingSocketOperation();
+            IObex cancelObex = (IObex)new CObex();
+            hr = cancelObex.CancelPendingSocketOperation();
 
             return hr;
         }
@@ -277,8 +276,7 @@ namespace PBAP
                     return false;
                 }
 
-                IHeaderCollection pHeaders;
-                pHeaders = (IHeaderCollection)new CHeaderCollection();
+                IHeaderCollection pHeaders = (IHeaderCollection)new CHeaderCollection();
                 if (pHeaders == null)
                 {
                     return false;

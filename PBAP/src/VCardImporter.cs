@@ -107,7 +107,7 @@ namespace PBAP
                         importFailed = true;
                     }
                     // The progress value is not used; the handler counts one step for each report.
-                    worker.ReportProgress((int)(i));
+                    worker.ReportProgress(i);
                 }
         }
         
@@ -127,7 +127,7 @@ namespace PBAP
 
         void doVCardImportsProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            progress += Math.Ceiling(1.0);
+            progress += 1;
             // Raised without a null check, so a handler must be attached before importing starts.
             VCardImportUpdate(progress);
         }
@@ -138,8 +138,6 @@ namespace PBAP
         /// </summary>
         public ImportStatus ImportVCard(string vCardString) 
         {
-            int startTicks = Environment.TickCount;
-            
             ImportStatus status = ImportStatus.fail;
             
             System.Text.Encoder enc = System.Text.Encoding.UTF8.GetEncoder();
@@ -165,8 +163,7 @@ namespace PBAP
             {
                 try
                 {
-                    bool isEmpty = false;
-                    isEmpty = parser.IsEmptyMyCard(vCardString);
+                    bool isEmpty = parser.IsEmptyMyCard(vCardString);
                     if (!isEmpty)
                     {
                         importVCard.ImportOne(cchEncoded, ref bufferData[0]);
@@ -176,8 +173,6 @@ namespace PBAP
                     {
                         status = ImportStatus.skipped;
                     }
-                    
-                    int endTicks = Environment.TickCount;
                 }
                 catch (Exception e)
                 {
@@ -194,7 +189,6 @@ namespace PBAP
                         {
                             
                         }
-                        int endTicks = Environment.TickCount;
                     }
                 }
             }

@@ -38,9 +38,7 @@ namespace PBAP
 
         public string PreParseAndDumpVcardToDebugOutput(string vcard)
         {
-            string s = PreParseVcard(vcard);
-
-            return s;
+            return PreParseVcard(vcard);
         }
 
         public void PrintVcardToDebugOutput(string vcard)
