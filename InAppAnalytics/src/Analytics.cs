@@ -75,8 +75,8 @@ namespace InAppAnalytics
 		private static int sMaximumAmountOfCustomParams = 20;
 		private static int sMaximumKeyLength = 255;
 		private static int sMaximumValueLength = 1000;
-		private static int sMaxParamsLegth100 = 100;
-		private static int sMaxParamLegth1000 = 1000;
+		private static int sMaxShortParamLength = 100;
+		private static int sMaxLongParamLength = 1000;
 		private static string sOptIn = "optIn";
 		private static string sOptOut = "optOut";
 		/// <summary>
@@ -217,13 +217,13 @@ namespace InAppAnalytics
 
 				// appKey and appVer must not be null; Length would throw. Values over 100
 				// characters are cut to 100.
-				if (appKey.Length > sMaxParamsLegth100)
+				if (appKey.Length > sMaxShortParamLength)
 				{
-					appKey = appKey.Substring(0, sMaxParamsLegth100);
+					appKey = appKey.Substring(0, sMaxShortParamLength);
 				}
-				if (appVer.Length > sMaxParamsLegth100)
+				if (appVer.Length > sMaxShortParamLength)
 				{
-					appVer = appVer.Substring(0, sMaxParamsLegth100);
+					appVer = appVer.Substring(0, sMaxShortParamLength);
 				}
 				mAnalyticsData.AppKey = appKey;
 				mAnalyticsData.AppVer = appVer;
@@ -270,9 +270,9 @@ namespace InAppAnalytics
 					return;
 				}
 				// screenName must not be null. It is cut to 1000 characters.
-				if (screenName.Length > sMaxParamLegth1000)
+				if (screenName.Length > sMaxLongParamLength)
 				{
-					screenName = screenName.Substring(0, sMaxParamLegth1000);
+					screenName = screenName.Substring(0, sMaxLongParamLength);
 				}
 				if (ValidateCustomParameters(customParameters))
 				{
@@ -421,7 +421,7 @@ namespace InAppAnalytics
 					// Only values of 99 characters or fewer are accepted, since the check is
 					// strictly less than 100. A null value throws on Length unless it equals the
 					// current value.
-					if (value != sPersistentAnalyticsData.AppLang && value.Length < sMaxParamsLegth100)
+					if (value != sPersistentAnalyticsData.AppLang && value.Length < sMaxShortParamLength)
 					{
 						sPersistentAnalyticsData.AppLang = value;
 						if (sAnalytics != null)
@@ -722,13 +722,13 @@ namespace InAppAnalytics
 				LogMsg(MethodBase.GetCurrentMethod().Name + " - Failed to stop the session. Session is not started. Returning.");
 				return;
 			}
-			if (screenName.Length > sMaxParamLegth1000)
+			if (screenName.Length > sMaxLongParamLength)
 			{
-				screenName = screenName.Substring(0, sMaxParamLegth1000);
+				screenName = screenName.Substring(0, sMaxLongParamLength);
 			}
-			if (closeReason.Length > sMaxParamLegth1000)
+			if (closeReason.Length > sMaxLongParamLength)
 			{
-				closeReason = closeReason.Substring(0, sMaxParamLegth1000);
+				closeReason = closeReason.Substring(0, sMaxLongParamLength);
 			}
 			// The stop event is written to the file directly instead of in the background. This
 			// makes sure it is on disk before the session id is cleared.
@@ -1163,13 +1163,13 @@ namespace InAppAnalytics
 			LogMsg(string.Format("{0} + logging enabled: {1}", MethodBase.GetCurrentMethod().Name, sPersistentAnalyticsData.LoggingEnabled));
 			if (sPersistentAnalyticsData.LoggingEnabled)
 			{
-				if (screenName.Length > sMaxParamLegth1000)
+				if (screenName.Length > sMaxLongParamLength)
 				{
-					screenName = screenName.Substring(0, sMaxParamLegth1000);
+					screenName = screenName.Substring(0, sMaxLongParamLength);
 				}
-				if (eventName.Length > sMaxParamLegth1000)
+				if (eventName.Length > sMaxLongParamLength)
 				{
-					eventName = eventName.Substring(0, sMaxParamLegth1000);
+					eventName = eventName.Substring(0, sMaxLongParamLength);
 				}
 				if (ValidateCustomParameters(customParameters))
 				{

@@ -329,7 +329,7 @@ namespace InAppAnalytics
 			WebClient webClient = new WebClient();
 			// Action is type text/xml. Other option would be application/xml as mentioned in specification.
 			webClient.Headers[HttpRequestHeader.ContentType] = "text/xml" + ";charset=" + "us-ascii";
-			webClient.UploadStringCompleted += new UploadStringCompletedEventHandler(CBDRequestCompleted);
+			webClient.UploadStringCompleted += new UploadStringCompletedEventHandler(CDBRequestCompleted);
 			string CDRequest = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + 
 				"<configurationRequest version=\"1.0\" type=\"analyticsEnabler\" " +
 				"xmlns=\"http://config-service.example/protocol/configuration/v/1/0\">" +
@@ -372,7 +372,7 @@ namespace InAppAnalytics
 		/// <param name="e">
 		/// A <see cref="UploadStringCompletedEventArgs"/>
 		/// </param>
-		private void CBDRequestCompleted(object sender, UploadStringCompletedEventArgs e)
+		private void CDBRequestCompleted(object sender, UploadStringCompletedEventArgs e)
 		{
 			LogMsg(MethodBase.GetCurrentMethod().Name + " +");
 			try
