@@ -384,12 +384,12 @@ namespace Dtmf
             key.Pressed = true;
             PlayTone(key.Label);
             Trace("BEEP '" + key.Label + "'");
-            // Continue is enabled once, on the first distinct key of the current stage.
-            if (howManyPressed == 1)
+            // Continue is enabled once, when the stage has its required number of distinct keys.
+            if (howManyPressed == HowManyRequired)
             {
                 InstructionAddendum = " or press " + buttonContinue.Content;
                 buttonContinue.IsEnabled = true;
-                Trace(1 + " button has been pressed");
+                Trace(HowManyRequired + " button has been pressed");
             }
         }
 
@@ -452,7 +452,7 @@ namespace Dtmf
         {
             Color color = Color.FromArgb(255, 128, 128, 128);
             Key.ActiveButtonColor = color;
-            Color backgroundColor = (System.Windows.Media.Color)this.Resources["PhoneBackgroundColor"];
+            Color backgroundColor = (Color)this.Resources["PhoneBackgroundColor"];
             Key.InactiveButtonColor = AverageColor(color, backgroundColor);
 
             // The original volume must be read before raising it, so that the later restore has a
