@@ -8,7 +8,7 @@ namespace Headset
    /// <summary>
     /// Callback interface notified by the COM object when the headset status changes.
    /// </summary>
-    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("1771165F-33A5-406c-AC53-3F6C01B74050")]
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid(ComGuids.IIDIHeadsetCallback)]
     interface IHeadsetCallback
     {
         /// <summary>
@@ -86,8 +86,7 @@ namespace Headset
         /// </summary>
         internal const string IIDIHeadsetDetectionInterface = "1EF1D94C-C79C-47f4-B639-97E606A11B06";
         /// <summary>
-        /// The same value is written literally in IHeadsetCallback's Guid attribute. Change both
-        /// together.
+        /// The interface ID of IHeadsetCallback.
         /// </summary>
         internal const string IIDIHeadsetCallback = "1771165F-33A5-406c-AC53-3F6C01B74050";
     }
