@@ -61,7 +61,7 @@ namespace Nokia.Device.Utilities.Core
                 m_NativeInterface.Intialize(out status);
                 // Only a status of 1 counts as failure; 0 or any other value marks initialization
                 // as successful.
-                m_IsInitalizationSuccessful = status == 1 ? false : true;
+                m_IsInitalizationSuccessful = status != 1;
             }
 
         }
