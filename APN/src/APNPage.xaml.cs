@@ -111,15 +111,15 @@ namespace APN
                 // The unboxing cast throws if the resource is missing or not a boxed uint. The
                 // catch below reports that case. Zero means success; any other value is shown in
                 // hex, so 2147500037 appears as 0x80004005.
-                var oddtcomStatus = (uint)Application.Current.Resources["TaldavelComStatus"];
-                if (oddtcomStatus == 0)
+                var taldavelComStatus = (uint)Application.Current.Resources["TaldavelComStatus"];
+                if (taldavelComStatus == 0)
                 {
                     deviceMgmtConfigInterface = (IDMConfigInterface)Application.Current.Resources["TaldavelCom"];
                     result = true;
                 }
                 else
                 {
-                    MessageBox.Show(string.Format("Initialization failed with error: 0x{0:x}", oddtcomStatus));
+                    MessageBox.Show(string.Format("Initialization failed with error: 0x{0:x}", taldavelComStatus));
                 }
             }
             catch (Exception exception)
