@@ -70,7 +70,7 @@ namespace MeldaNia
             {
                 // A failure throws from the constructor, so singletonInstance stays null and the
                 // next CreateInstance tries to register again.
-                uint hr = ComBridge.RegisterComDll("MOSESWP7COM.dll", new Guid(ComGuid));
+                uint hr = ComBridge.RegisterComDll(InternalConstants.ComAssemblyName, new Guid(ComGuid));
                 if (hr != 0)
                 {
                     throw new Exception("RegisterComDll failed with error code " + hr);

@@ -27,7 +27,7 @@ namespace MeldaNia
             {
                 try
                 {
-                    uint hr = ComBridge.RegisterComDll("securerouter.dll", new Guid(ComGuid));
+                    uint hr = ComBridge.RegisterComDll(InternalConstants.SecurityModuleComAssemblyName, new Guid(ComGuid));
                     // A non-zero result leaves securityModule null; AdjustPos then returns false
                     // and CalcRoute returns "not initialized".
                     if (hr != 0)

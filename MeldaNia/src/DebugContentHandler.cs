@@ -104,7 +104,7 @@ namespace MeldaNia
                 }
             }
 
-            LogToFile((Debug.Level)debugLevel, (int)componentId, text);
+            LogToFile((Debug.Level)debugLevel, componentId, text);
 
             // The COM interface expects an int result.
             return 0;

@@ -82,8 +82,8 @@ namespace MeldaNia
                 do
                 {
                     comparand = handler;
-                    FinderHandler value2 = (FinderHandler)Delegate.Combine(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<FinderHandler>(ref finderResultAvailableHandler, value2, comparand);
+                    FinderHandler combined = (FinderHandler)Delegate.Combine(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<FinderHandler>(ref finderResultAvailableHandler, combined, comparand);
                 } while (handler != comparand);
             }
             remove
@@ -95,8 +95,8 @@ namespace MeldaNia
                 do
                 {
                     comparand = handler;
-                    FinderHandler value2 = (FinderHandler)Delegate.Remove(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<FinderHandler>(ref finderResultAvailableHandler, value2, comparand);
+                    FinderHandler remaining = (FinderHandler)Delegate.Remove(comparand, value);
+                    handler = System.Threading.Interlocked.CompareExchange<FinderHandler>(ref finderResultAvailableHandler, remaining, comparand);
                 } while (handler != comparand);
             }
         }

@@ -86,7 +86,7 @@ namespace MeldaNia
                             if (mapControlHit.Equals(visualHit))
                             {
                                 // Positions and touch sizes are truncated to whole pixels.
-                                tps[cnt].id = (int)tp.TouchDevice.Id;
+                                tps[cnt].id = tp.TouchDevice.Id;
                                 tps[cnt].action = (int)tp.Action;
                                 tps[cnt].posX = (int)tp.Position.X;
                                 tps[cnt].posY = (int)tp.Position.Y;
